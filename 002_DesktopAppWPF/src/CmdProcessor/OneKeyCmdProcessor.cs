@@ -5,7 +5,7 @@ using System.Text;
 using System.Linq;
 using System.IO;
 using System.Security.Cryptography;
-using AsusDdmLib;
+using BriveriaDdmLib;
 using DesktopAppWPF.Common;
 using DesktopAppWPF.Common.Contracts;
 using DesktopAppWPF.Languages;
@@ -1938,7 +1938,7 @@ namespace DesktopAppWPF.CmdProcessor
         /// <param name="device"></param>
         /// <param name="dr"></param>
         /// <param name="progress"></param>
-        private void RestoreUserApkWithAdb(AsusDdmLib.Device device, DataRow dr, ISyncProgressMonitor progress)
+        private void RestoreUserApkWithAdb(BriveriaDdmLib.Device device, DataRow dr, ISyncProgressMonitor progress)
         {
             // Prepare the install file
             FileStream srcStream = null;
@@ -2101,7 +2101,7 @@ namespace DesktopAppWPF.CmdProcessor
             {
 
                 int restoreCount = 0;
-                AsusDdmLib.Device device = null;
+                BriveriaDdmLib.Device device = null;
                 InstallApkProgress progress2 = new InstallApkProgress(this.progress);
                 if (!Utils.bSupportBckup)
                 {

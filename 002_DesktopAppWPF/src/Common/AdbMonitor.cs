@@ -42,7 +42,7 @@ namespace DesktopAppWPF.Common
             this.Start();
         }
 
-        public static AdbMonitor GetInstance(AndroidDebugBridge.IDeviceChangeListener listener)
+        public static AdbMonitor GetInstance(AndroidDebugBridge.IDeviceChangeListener listener = null)
         {
             if (mInstance == null)
             {

@@ -12,7 +12,7 @@ using DesktopAppWPF.CmdProcessor;
 using System.Windows.Threading;
 using System.Diagnostics;
 using System.Text.RegularExpressions;
-using AsusDdmLib;
+using BriveriaDdmLib;
 
 namespace DesktopAppWPF.Pages
 {
