@@ -25,6 +25,11 @@ namespace DesktopAppWPF
         public static event ProcessCommandHandler OnCommandSuccess;
         public static event ProcessCommandHandler OnCommandFail;
         public static event CommandProgressChangeHandler OnCommandProgressChanged;
+        /// <summary>
+        /// The phone's storage folders, "a;b;", the reply to {OneKey, SdFolders}.
+        /// </summary>
+        public delegate void FinishReceiverSDFoldersEventHandler(string folders);
+        public static event FinishReceiverSDFoldersEventHandler FinishReceiverSDFoldersEvent;
 
         private static Thread mTcpSendThread = new Thread(TcpSendThreadProc);
 
@@ -168,6 +173,15 @@ namespace DesktopAppWPF
                         MyDebug.WriteFile("RaiseTransferEvent, e=" + e, LogType.Normal);
                     }
                 }
+            }
+        }
+
+        public static void RaiseFinishReceiverSDFoldersEvent(string folders)
+        {
+            FinishReceiverSDFoldersEventHandler handler = FinishReceiverSDFoldersEvent;
+            if (handler != null)
+            {
+                handler(folders);
             }
         }
 

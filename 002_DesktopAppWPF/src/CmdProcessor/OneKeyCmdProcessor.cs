@@ -205,8 +205,9 @@ namespace DesktopAppWPF.CmdProcessor
                                 break;
                             }
                         #endregion
-                        // if the command is CheckRestoreDone,send the cmd data
+                        // if the command is CheckRestoreDone or SdFolders,send the cmd data
                         case CommandParams.CheckRestoreDone:
+                        case CommandParams.SdFolders:
                             {
                                 string json = JsonUtils.GetJson<CommonContract>(mCommonContract);
                                 lock (TcpSendThread.SocketWriteLock)
@@ -282,6 +283,11 @@ namespace DesktopAppWPF.CmdProcessor
                         case CommandParams.CheckRestoreDone:
                             {
                                 TcpSendThread.RaiseCmdSucessEvent(mCommonContract, "OK");
+                                break;
+                            }
+                        case CommandParams.SdFolders:
+                            {
+                                TcpSendThread.RaiseFinishReceiverSDFoldersEvent(mCommonContract.Data);
                                 break;
                             }
                         default:
@@ -658,7 +664,7 @@ namespace DesktopAppWPF.CmdProcessor
                             fs.Write(lengthBytes, 0, lengthBytes.Length);
                             alreadyWrite += realToWrite;
 
-                            if (mCmdStatus == CommandStatus.Canceled)
+                            if (mIsCanceled || mCmdStatus == CommandStatus.Canceled)
                             {
                                 mStream.WriteByte(receiveData);
                                 mStream.Flush();
@@ -721,7 +727,7 @@ namespace DesktopAppWPF.CmdProcessor
             {
                 MyDebug.WriteLine(String.Format("ReceiveBackupFiles ex2:{0}", ex.Message));
             }
-            if (mCmdStatus != CommandStatus.Canceled)
+            if (!mIsCanceled && mCmdStatus != CommandStatus.Canceled)
                 SendDifferentiation();
         }
 
@@ -961,7 +967,7 @@ namespace DesktopAppWPF.CmdProcessor
                 fs.Write(bytes, 0, bytes.Length);
                 alreadyWrite += realToWrite;
 
-                if (mCmdStatus == CommandStatus.Canceled)
+                if (mIsCanceled || mCmdStatus == CommandStatus.Canceled)
                 {
                     mStream.WriteByte(receiveData);
                     mStream.Flush();
@@ -1055,7 +1061,7 @@ namespace DesktopAppWPF.CmdProcessor
                 mNewDBHelper.ExecuteDataTable(sql, new SQLiteParameter("@pkg", pkgName));
             }
 
-            if (mCmdStatus != CommandStatus.Canceled)
+            if (!mIsCanceled && mCmdStatus != CommandStatus.Canceled)
                 StartBackupApks();
         }
 
@@ -2233,7 +2239,7 @@ namespace DesktopAppWPF.CmdProcessor
             {
                 int length, alreadyWrite = 0, realToWrite = 0;
                 length = Utils.ReadLength(mStream);
-                const int buffer = SOCKET_BUFFER_WITH_MARK_SIZE;
+                int buffer = SOCKET_BUFFER_WITH_MARK_SIZE;
                 byte[] bytes;
                 long tick = DateTime.Now.Ticks;
 
