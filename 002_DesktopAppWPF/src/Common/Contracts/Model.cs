@@ -45,6 +45,11 @@ namespace DesktopAppWPF.Common.Contracts
     [DataContract]
     public class CommonContract
     {
+        /// <summary>
+        /// Android's true for 0/1 flags such as a calendar event's allDay.
+        /// </summary>
+        public const int YES = 1;
+
         [DataMember]
         public DeviceCmd Cmd { get; set; }
         [DataMember]
