@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Input;
 using DesktopAppWPF.Common;
-using DesktopAppWPF.Observers;
 using System.Runtime.InteropServices;
 using System.IO;
 using System.Reflection;

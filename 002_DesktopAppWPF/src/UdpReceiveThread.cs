@@ -86,6 +86,24 @@ namespace DesktopAppWPF
             }
         }
 
+        /// <summary>
+        /// Asks the phone agents to answer: the search text goes out from the listening socket, so
+        /// the answers, and the echo of a broadcast, come back to it.
+        /// </summary>
+        public void SendSearch(IPAddress address)
+        {
+            try
+            {
+                byte[] searchBytes = Encoding.UTF8.GetBytes(LocalInfo.mBroadcastStr);
+                mUdpReceiveClient.EnableBroadcast = true;
+                mUdpReceiveClient.Send(searchBytes, searchBytes.Length, new IPEndPoint(address, LocalInfo.mLocalUpdPort));
+            }
+            catch (Exception e)
+            {
+                MyDebug.WriteLine("UDP search err:" + e.Message);
+            }
+        }
+
         public void Stop()
         {
             ReleaseSource();

@@ -34,10 +34,13 @@ namespace DesktopAppWPF.Common
         public const string PORTABLE_DEVICES_GUID_XP = "{49BF5420-FA7F-11cf-8011-00A0C90A8F78}";
         public const string PORTABLE_DEVICES_GUID_VISTA = "{35786D3C-B075-49B9-88DD-029876E11C01}";
         public const string PORTABLE_DEVICES_INTERFACE_CLASS_GUID = "{6ac27878-a6fa-4155-ba85-f98f491d4f33}";
-        public const string UPDATE_SERVER_ADDR = "http://update.pctool.example/";
-        public const string UPDATE_SERVER_PING_ADDR = "update.pctool.example";
+        /// <summary>
+        /// The update server, from the app config's "UpdateServer" setting; it ends with a slash.
+        /// </summary>
+        public static readonly string UPDATE_SERVER_ADDR = System.Configuration.ConfigurationManager.AppSettings["UpdateServer"];
+        public static readonly string UPDATE_SERVER_PING_ADDR = new Uri(UPDATE_SERVER_ADDR).Host;
         public const string UPDATE_SERVER_IDX_FILE_ADDR = "pub/BRIVERIA/LiveUpdate/Release/Eee Pad/MelriTecs.xml";
-        public const string UPDATE_SERVER_LOADURL = "http://update.pctool.example/pub/BRIVERIA/LiveUpdate/Release/Eee Pad/MelriTecs.xml";
+        public static readonly string UPDATE_SERVER_LOADURL = UPDATE_SERVER_ADDR + UPDATE_SERVER_IDX_FILE_ADDR;
         public const string UPDATE_UNZIP_DEFAULT_EXE = "MelriTecSetup.exe";
         public const string LANGUAGE_DEFAULT_ID = "Default";
         public const string LANGUAGE_DEFAULT_DES = "1033";

@@ -5,8 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using DesktopAppWPF.Languages;
-using MelriTec.Properties;
-using DesktopAppWPF.socketForinternet;
 
 namespace DesktopAppWPF.Pages
 {

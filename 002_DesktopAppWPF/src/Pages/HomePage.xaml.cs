@@ -792,6 +792,9 @@ namespace DesktopAppWPF.Pages
                 {
                     mSDInfo.Text = Resources.SDCardInfo + ProcessShowInfo(sic.sdinfo);
                     SetProgressAndPer(mSDProgress, mSDPercentage, sic.sdinfo);
+                    // The total size names the internal storage for FileManager_Click, as
+                    // SetDeviceSDStorage does for the card.
+                    Utils.DeviceStorage = sic.sdinfo.Replace(" ", "").Split('/')[1];
                 }                
                 if (sic.removablesdinfo == "0/0")
                 {

@@ -61,7 +61,7 @@ namespace DesktopAppWPF.Update
         {
             try
             {
-                bool bNetConnected = mInternetObj.IsNetConnectedByPing("updates.example");
+                bool bNetConnected = mInternetObj.IsNetConnectedByPing(Constant.UPDATE_SERVER_PING_ADDR);
 
                 if (bNetConnected == false)
                 {
@@ -105,7 +105,7 @@ namespace DesktopAppWPF.Update
         bool LoadXml()
         {
             bool bLoaded;
-            bLoaded = mInternetObj.LoadFile("http://updates.example/pub/LiveUpdate/Release/PCTools.xml",
+            bLoaded = mInternetObj.LoadFile(Constant.UPDATE_SERVER_ADDR + "pub/LiveUpdate/Release/PCTools.xml",
                 Constant.UPDATE_IDX_FILE_PATH);
 
             return bLoaded;
@@ -182,7 +182,7 @@ namespace DesktopAppWPF.Update
             bool b = false;
             if (info.bLoad)
             {
-                string archivename = "http://updates.example/" + info.zip_path;
+                string archivename = Constant.UPDATE_SERVER_ADDR + info.zip_path;
                 bool bLoaded = mInternetObj.LoadFile(archivename, info.setupZipSavePath, updateLoadArg);
                 if (bLoaded)
                 {
