@@ -394,6 +394,28 @@ namespace DesktopAppWPF.Common.Contracts
         public List<GroupInfo> mGroupList { get; set; }
     }
 
+    /// <summary>
+    /// Sim卡联系人: one name and one number, kept under the SIM account
+    /// </summary>
+    [DataContract]
+    public class SimContact
+    {
+        [DataMember(Name = "n")]
+        public string name { get; set; }
+
+        [DataMember(Name = "ph")]
+        public string num { get; set; }
+
+        [DataMember(Name = "rid")]
+        public long rawId { get; set; }
+
+        [DataMember(Name = "fav")]
+        public int favorite { get; set; }
+
+        [DataMember(Name = "an")]
+        public string account_name { get; set; }
+    }
+
     #endregion
     #endregion
 
