@@ -476,5 +476,10 @@ namespace DesktopAppWPF.CmdProcessor
                 MyDebug.WriteLine("addContacts err, reason:" + e.Message);
             }
         }
+
+        public override void CancelCurrentCmdProcessor()
+        {
+            mCmdStatus = CommandStatus.Canceled;
+        }
     }
 }

@@ -5,10 +5,9 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using DesktopAppWPF.Languages;
-using DesktopAppWPF.Core;
 using DesktopAppWPF.Common.Contracts;
-using Briveria.Utility.ZipLib;
 using DesktopAppWPF.Common;
+using GroupItem = DesktopAppWPF.Common.Contracts.GroupItem;
 
 namespace DesktopAppWPF.Pages
 {

@@ -1,7 +1,6 @@
 using DesktopAppWPF.Common;
 using DesktopAppWPF.Common.Contracts;
 using DesktopAppWPF.Languages;
-using DesktopAppWPF.Models;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
@@ -15,6 +14,7 @@ using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using System.Text.RegularExpressions;
 using System.Threading;
+using GroupItem = DesktopAppWPF.Common.Contracts.GroupItem;
 
 namespace DesktopAppWPF.Pages
 {
@@ -2937,7 +2937,7 @@ namespace DesktopAppWPF.Pages
 
         private void Sync_Contact(object sender, RoutedEventArgs e)
         {
-            SyncPage sp = new SyncPage(contacts.accounts, SyncPage.SyncType.contacts);
+            SyncPage sp = new SyncPage(contacts.accounts, "contacts");
             sp.Owner = Application.Current.MainWindow;
             sp.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             sp.ShowDialog();

@@ -7,6 +7,7 @@ using System.Windows.Data;
 using System.Windows.Input;
 using DesktopAppWPF.Common;
 using DesktopAppWPF.Common.Contracts;
+using GroupItem = DesktopAppWPF.Common.Contracts.GroupItem;
 
 namespace DesktopAppWPF.Pages
 {

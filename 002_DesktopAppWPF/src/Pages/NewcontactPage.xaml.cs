@@ -595,7 +595,7 @@ namespace DesktopAppWPF.Pages
                 if (GroupList.ItemsSource != null && this.nowGroups != null)
                 {
                     item.mGroupList = new List<GroupInfo>();
-                    foreach (Node node in GroupList.ItemsSource)
+                    foreach (Node node in (ObservableNodeList)GroupList.ItemsSource)
                     {
                         if (node.IsSelected)
                         {

@@ -1,9 +1,7 @@
 using System;
 using System.Text;
 using System.Runtime.Serialization;
-using DesktopAppWPF.Common.Interface;
 using System.Windows.Media.Imaging;
-using DesktopAppWPF.Presenter.Image;
 
 namespace DesktopAppWPF.Common.Contracts
 {
