@@ -1298,6 +1298,10 @@ namespace DesktopAppWPF.Pages
         {
             MoContactImage.Source = new BitmapImage(new Uri("pack://application:,,,/resources/melritec_avatar_b_default.png"));
             DeletePicbtn.Visibility = Visibility.Hidden;
+            if (File.Exists(Constant.TEMPPIC_FILE_PATH))
+            {
+                File.Delete(Constant.TEMPPIC_FILE_PATH);
+            }
         }
 
         private void ChangePicbtn_Click(object sender, RoutedEventArgs e)

@@ -32,7 +32,7 @@ namespace DesktopAppWPF.Pages
         /// <summary>
         /// Done equals total minus remaining, and the percentage uses integer division. For
         /// example, total 7 and remain 2 show "5/7" and 71. Only remain 0 reaches exactly 100,
-        /// which swaps in the success text and starts a one-second timer that closes the window.
+        /// which swaps in the success text and starts a one-second timer that closes the window once.
         /// </summary>
         public void change()
         {
@@ -51,6 +51,7 @@ namespace DesktopAppWPF.Pages
 
         private void dispatcherTimer_Tick(object sender, EventArgs e)
         {
+            ((DispatcherTimer)sender).Stop();
             isClose = true;
             this.Close();
         }
