@@ -38,7 +38,7 @@ namespace DesktopAppWPF.Common
         /// The update server, from the app config's "UpdateServer" setting; it ends with a slash.
         /// </summary>
         public static readonly string UPDATE_SERVER_ADDR = System.Configuration.ConfigurationManager.AppSettings["UpdateServer"];
-        public static readonly string UPDATE_SERVER_PING_ADDR = new Uri(UPDATE_SERVER_ADDR).Host;
+        public static string UPDATE_SERVER_PING_ADDR { get { return new Uri(UPDATE_SERVER_ADDR).Host; } }
         public const string UPDATE_SERVER_IDX_FILE_ADDR = "pub/BRIVERIA/LiveUpdate/Release/Eee Pad/MelriTecs.xml";
         public static readonly string UPDATE_SERVER_LOADURL = UPDATE_SERVER_ADDR + UPDATE_SERVER_IDX_FILE_ADDR;
         public const string UPDATE_UNZIP_DEFAULT_EXE = "MelriTecSetup.exe";
