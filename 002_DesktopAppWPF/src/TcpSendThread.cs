@@ -20,11 +20,13 @@ namespace DesktopAppWPF
         public delegate void TransferEventHandler(TransferEventArgs args);
         public delegate void ProcessCommandHandler(CommandProcessArgs cmdArgs);
         public delegate void CommandProgressChangeHandler(ProgressArg arg);
+        public delegate void FinishReceiverSDFoldersEventHandler(string sdFolders);
 
         public static event TransferEventHandler OnTransferEvent;
         public static event ProcessCommandHandler OnCommandSuccess;
         public static event ProcessCommandHandler OnCommandFail;
         public static event CommandProgressChangeHandler OnCommandProgressChanged;
+        public static event FinishReceiverSDFoldersEventHandler FinishReceiverSDFoldersEvent;
 
         private static Thread mTcpSendThread = new Thread(TcpSendThreadProc);
 
@@ -95,7 +97,7 @@ namespace DesktopAppWPF
             IsConnect = bRes;
         }
 
-        public static void RaiseCmdSucessEvent(CommonContract cc, object obj)
+        public static void RaiseCmdSucessEvent(CommonContract cc, object obj = null)
         {
             if (OnCommandSuccess != null)
             {
@@ -152,7 +154,7 @@ namespace DesktopAppWPF
             }
         }
 
-        public static void RaiseTransferEvent(TransferEventArgs.TransferEventType type, string info, CommonContract cc)
+        public static void RaiseTransferEvent(TransferEventArgs.TransferEventType type, string info, CommonContract cc = null)
         {
             if (OnTransferEvent != null)
             {
@@ -168,6 +170,18 @@ namespace DesktopAppWPF
                         MyDebug.WriteFile("RaiseTransferEvent, e=" + e, LogType.Normal);
                     }
                 }
+            }
+        }
+
+        /// <summary>
+        /// Hands the phone's SD folder list (the reply to OneKey/SdFolders) to the folder window.
+        /// </summary>
+        public static void RaiseFinishReceiverSDFoldersEvent(string sdFolders)
+        {
+            FinishReceiverSDFoldersEventHandler handler = FinishReceiverSDFoldersEvent;
+            if (handler != null)
+            {
+                handler(sdFolders);
             }
         }
 

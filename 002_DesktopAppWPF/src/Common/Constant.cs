@@ -25,6 +25,8 @@ namespace DesktopAppWPF.Common
         public const int VIDEO_BATCH_COUNT = 5;
         public const int Msg_BATCH_COUNT = 100;
         public const int MSG_DEL_BATCH = 10;
+        public const long MIN_DAY_MINUTE_COUNT = 1440L;
+        public const long MIN_WEEK_MINUTE_COUNT = 10080L;
         public const string OTHERS = "Others";
         public const string DCIM = "DCIM";
         public const string SCREENSHOTS = "Screenshots";

@@ -3,13 +3,11 @@ using System.IO;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Xml;
-using DesktopAppWPF.ModelApkManage;
 using System.Diagnostics;
 using System.Windows.Media.Imaging;
 using System.Security.Cryptography;
 using BriveriaDdmLib;
 using System.Management;
-using MelriTec.DeviceAdapter;
 using System.Net.Sockets;
 namespace DesktopAppWPF.Common
 {

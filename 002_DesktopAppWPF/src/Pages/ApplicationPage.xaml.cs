@@ -84,7 +84,7 @@ namespace DesktopAppWPF.Pages
                         // failures are left to the base handler.
                         if ("nospace".Equals(args.Cmd.Memo) && args.Cmd.CmdParam == CommandParams.Add)
                         {
-                            MyMessageBox.ShowOkMsgBox(Resources.WarmPrompt, Resources.SDCardFullPrompt, true);
+                            MyMessageBox.ShowOkMsgBox(Languages.Resources.WarmPrompt, Languages.Resources.SDCardFullPrompt, true);
                             return;
                         }
                     }
@@ -141,7 +141,7 @@ namespace DesktopAppWPF.Pages
                                 Regex rFalse = new Regex(":false");
                                 MatchCollection mcSuccess = rSuccess.Matches(memo);
                                 MatchCollection mcFalse = rFalse.Matches(memo);
-                                MyMessageBox.ShowOkMsgBox(Resources.Complete, string.Format(Resources.SuccessInstallFailInstall, mcSuccess.Count.ToString(), mcFalse.Count.ToString()), true);
+                                MyMessageBox.ShowOkMsgBox(Languages.Resources.Complete, string.Format(Languages.Resources.SuccessInstallFailInstall, mcSuccess.Count.ToString(), mcFalse.Count.ToString()), true);
                                 // The list is fetched again only when at least one install
                                 // succeeded.
                                 if (mcSuccess.Count != 0)
@@ -165,7 +165,7 @@ namespace DesktopAppWPF.Pages
                                         string[] installInfo = args.Cmd.Data.Split(new string[] { ";" }, StringSplitOptions.RemoveEmptyEntries);
                                         if (installInfo.Length == 2)
                                         {
-                                            MyMessageBox.ShowOkMsgBox(Resources.Complete, string.Format(Resources.SuccessInstallFailInstall, installInfo[0], installInfo[1]), true);
+                                            MyMessageBox.ShowOkMsgBox(Languages.Resources.Complete, string.Format(Languages.Resources.SuccessInstallFailInstall, installInfo[0], installInfo[1]), true);
                                             // The count is compared as text, so only the literal
                                             // "0" skips the refresh.
                                             if (installInfo[0] != "0")
@@ -182,7 +182,7 @@ namespace DesktopAppWPF.Pages
                                 {
                                     // Outside USB and backup mode, only a hint is shown and the
                                     // list is not fetched again.
-                                    MyMessageBox.ShowOkMsgBox(Resources.WarmPrompt, Resources.InstallHint, true);
+                                    MyMessageBox.ShowOkMsgBox(Languages.Resources.WarmPrompt, Languages.Resources.InstallHint, true);
                                 }
                                 CloseProgressWindow(ProgressType.Two);
                             }                           
@@ -249,7 +249,7 @@ namespace DesktopAppWPF.Pages
                             // Any open message box is closed first so the error box is the one the
                             // user sees.
                             MyMessageBox.CloseMsgBox();
-                            MyMessageBox.ShowOkMsgBox(Resources.WarmPrompt, Resources.RunCmdFailed + Constant.RETURN + args.EventContent, true);
+                            MyMessageBox.ShowOkMsgBox(Languages.Resources.WarmPrompt, Languages.Resources.RunCmdFailed + Constant.RETURN + args.EventContent, true);
                             break;
                     }
                 }));
@@ -375,7 +375,7 @@ namespace DesktopAppWPF.Pages
                 {
                     all += app.apkSize;
                 }
-                TotalApks.Text = string.Format(Resources.TotalApks, appCollection.Count.ToString(), Utils.ConvertByte(all.ToString()));
+                TotalApks.Text = string.Format(Languages.Resources.TotalApks, appCollection.Count.ToString(), Utils.ConvertByte(all.ToString()));
             }           
         }
 
@@ -399,7 +399,7 @@ namespace DesktopAppWPF.Pages
                 }
             }
             // The "2" wording is used in USB or backup mode.
-            MyMessageBox.ShowOkCancelMsgBox(Resources.WarmPrompt, string.Format((Utils.bIsUsb || Utils.bSupportBckup) ? Resources.AreYouSureUninstallApk2 : Resources.AreYouSureUninstallApk, appInfo.appName), true);
+            MyMessageBox.ShowOkCancelMsgBox(Languages.Resources.WarmPrompt, string.Format((Utils.bIsUsb || Utils.bSupportBckup) ? Languages.Resources.AreYouSureUninstallApk2 : Languages.Resources.AreYouSureUninstallApk, appInfo.appName), true);
             // The answer is read from MyMessageBox.mbr right after the box returns.
             if (MyMessageBox.mbr == MessageBoxResult.OK)
             {
@@ -425,7 +425,7 @@ namespace DesktopAppWPF.Pages
             if (this.mydataGrid.SelectedItems.Count > 0)
             {
                 // Uses the same USB or backup wording rule as the single uninstall.
-                MyMessageBox.ShowOkCancelMsgBox(Resources.WarmPrompt, string.Format((Utils.bIsUsb || Utils.bSupportBckup) ? Resources.UninstallNItemApks2 : Resources.UninstallNItemApks, mydataGrid.SelectedItems.Count), true);
+                MyMessageBox.ShowOkCancelMsgBox(Languages.Resources.WarmPrompt, string.Format((Utils.bIsUsb || Utils.bSupportBckup) ? Languages.Resources.UninstallNItemApks2 : Languages.Resources.UninstallNItemApks, mydataGrid.SelectedItems.Count), true);
                 if (MyMessageBox.mbr == MessageBoxResult.OK)
                 {
                     ApkNames NameList = new ApkNames();
@@ -451,7 +451,7 @@ namespace DesktopAppWPF.Pages
                 }
             }
             else
-                MyMessageBox.ShowOkMsgBox(Resources.WarmPrompt, Resources.PleaseSelectUninstallApk, true);
+                MyMessageBox.ShowOkMsgBox(Languages.Resources.WarmPrompt, Languages.Resources.PleaseSelectUninstallApk, true);
         }
 
         private void ExportApks(object sender, RoutedEventArgs e)
@@ -461,7 +461,7 @@ namespace DesktopAppWPF.Pages
             if (this.mydataGrid.SelectedItems.Count > 0)
             {
                 Forms.FolderBrowserDialog dirdig = new Forms.FolderBrowserDialog();
-                dirdig.Description = Resources.PleaseSelectOutputDir;
+                dirdig.Description = Languages.Resources.PleaseSelectOutputDir;
                 string path = "";
                 if (dirdig.ShowDialog() == Forms.DialogResult.OK)
                 {
@@ -484,7 +484,7 @@ namespace DesktopAppWPF.Pages
                     // warning.
                     if (Device < allSize)
                     {
-                        MyMessageBox.ShowOkMsgBox(Resources.WarmPrompt, Resources.ErrorDiskFull, true);
+                        MyMessageBox.ShowOkMsgBox(Languages.Resources.WarmPrompt, Languages.Resources.ErrorDiskFull, true);
                         return;
                     }
                     CommonContract com = new CommonContract();
@@ -497,7 +497,7 @@ namespace DesktopAppWPF.Pages
                 }
             }
             else
-                MyMessageBox.ShowOkMsgBox(Resources.WarmPrompt, Resources.PleaseSelectExportApk, true);
+                MyMessageBox.ShowOkMsgBox(Languages.Resources.WarmPrompt, Languages.Resources.PleaseSelectExportApk, true);
 
         }
         private void RefreshApks(object sender, RoutedEventArgs e)
@@ -544,7 +544,7 @@ namespace DesktopAppWPF.Pages
                         AndroidApp appinfo = this.mydataGrid.SelectedItems[i] as AndroidApp;
                         selectSize += appinfo.apkSize;
                     }
-                    TotalApks.Text = String.Format(Resources.TotalApksSelected, mydataGrid.SelectedItems.Count, Utils.ConvertByte(selectSize.ToString()));
+                    TotalApks.Text = String.Format(Languages.Resources.TotalApksSelected, mydataGrid.SelectedItems.Count, Utils.ConvertByte(selectSize.ToString()));
                     UninstallBtn.IsEnabled = true;
                     ExportBtn.IsEnabled = true;
                 }
@@ -565,7 +565,7 @@ namespace DesktopAppWPF.Pages
                     {
                         all += app.apkSize;
                     }
-                    TotalApks.Text = String.Format(Resources.TotalApks, sysAppCollection.Count, Utils.ConvertByte(all.ToString()));
+                    TotalApks.Text = String.Format(Languages.Resources.TotalApks, sysAppCollection.Count, Utils.ConvertByte(all.ToString()));
                 }
 
             }
@@ -577,9 +577,9 @@ namespace DesktopAppWPF.Pages
                 return;
             AddLocalFileWin.SetFolderFilter("*.apk");
             string strFilter = "(*.apk)|*.apk";
-            strFilter = string.Format(strFilter, Resources.AllFile);
+            strFilter = string.Format(strFilter, Languages.Resources.AllFile);
             AddLocalFileWin.SetFileFilter(strFilter);
-            AddLocalFileWin.ShowFileWin(Resources.InstallNewApp, Resources.AddFile, Resources.AddFolder, "", true);
+            AddLocalFileWin.ShowFileWin(Languages.Resources.InstallNewApp, Languages.Resources.AddFile, Languages.Resources.AddFolder, "", true);
             if (AddLocalFileWin.GetResult() && AddLocalFileWin.GetFileCount() > 0)
             {
                 ObservableCollection<FileItem> collection = AddLocalFileWin.GetFileList();

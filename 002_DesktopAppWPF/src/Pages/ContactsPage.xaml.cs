@@ -61,36 +61,36 @@ namespace DesktopAppWPF.Pages
         /// </summary>
         private List<ContactType> cTypes = new List<ContactType>()
         {
-            new ContactType(1, Resources.HomeTel),
-            new ContactType(2, Resources.MobilePhone),
-            new ContactType(3, Resources.WorkPhone),
-            new ContactType(4, Resources.WorkFax),
-            new ContactType(5, Resources.HomeFax),
-            new ContactType(6, Resources.Pager),
-            new ContactType(7, Resources.OtherPhone),
-            new ContactType(8, Resources.RecallPhone),
-            new ContactType(9, Resources.CarTel),
-            new ContactType(10, Resources.WorkOperator),
-            new ContactType(11, Resources.ISDN),
-            new ContactType(12, Resources.Operator),
-            new ContactType(13, Resources.OtherFax),
-            new ContactType(14, Resources.WirelessDevices),
-            new ContactType(15, Resources.Cable),
-            new ContactType(16, Resources.TTYTDD),
-            new ContactType(17, Resources.WorkMobilePhone),
-            new ContactType(18, Resources.WorkPager),
-            new ContactType(19, Resources.Assistant),
-            new ContactType(20, Resources.MMS),
-            new ContactType(0, Resources.Custom)
+            new ContactType(1, Languages.Resources.HomeTel),
+            new ContactType(2, Languages.Resources.MobilePhone),
+            new ContactType(3, Languages.Resources.WorkPhone),
+            new ContactType(4, Languages.Resources.WorkFax),
+            new ContactType(5, Languages.Resources.HomeFax),
+            new ContactType(6, Languages.Resources.Pager),
+            new ContactType(7, Languages.Resources.OtherPhone),
+            new ContactType(8, Languages.Resources.RecallPhone),
+            new ContactType(9, Languages.Resources.CarTel),
+            new ContactType(10, Languages.Resources.WorkOperator),
+            new ContactType(11, Languages.Resources.ISDN),
+            new ContactType(12, Languages.Resources.Operator),
+            new ContactType(13, Languages.Resources.OtherFax),
+            new ContactType(14, Languages.Resources.WirelessDevices),
+            new ContactType(15, Languages.Resources.Cable),
+            new ContactType(16, Languages.Resources.TTYTDD),
+            new ContactType(17, Languages.Resources.WorkMobilePhone),
+            new ContactType(18, Languages.Resources.WorkPager),
+            new ContactType(19, Languages.Resources.Assistant),
+            new ContactType(20, Languages.Resources.MMS),
+            new ContactType(0, Languages.Resources.Custom)
         };
 
         private List<ContactType> EmailTypes = new List<ContactType>()
         {
-            new ContactType(1,Resources.FamilyMail),
-            new ContactType(2,Resources.WorkMail),
-            new ContactType(3,Resources.OtherMail),
-            new ContactType(4,Resources.MobileMail),
-            new ContactType(0,Resources.Custom)
+            new ContactType(1,Languages.Resources.FamilyMail),
+            new ContactType(2,Languages.Resources.WorkMail),
+            new ContactType(3,Languages.Resources.OtherMail),
+            new ContactType(4,Languages.Resources.MobileMail),
+            new ContactType(0,Languages.Resources.Custom)
         };
 
         /// <summary>
@@ -98,30 +98,30 @@ namespace DesktopAppWPF.Pages
         /// </summary>
         private List<ContactType> ImTypes = new List<ContactType>()
         {
-            new ContactType(0,Resources.AIM),
-            new ContactType(1,Resources.MSN),
-            new ContactType(2,Resources.Yahoo),
-            new ContactType(3,Resources.Skype),
-            new ContactType(4,Resources.QQ),
-            new ContactType(5,Resources.Hangouts),
-            new ContactType(6,Resources.ICQ),
-            new ContactType(7,Resources.Jabber),
-            new ContactType(-1,Resources.Custom)
+            new ContactType(0,Languages.Resources.AIM),
+            new ContactType(1,Languages.Resources.MSN),
+            new ContactType(2,Languages.Resources.Yahoo),
+            new ContactType(3,Languages.Resources.Skype),
+            new ContactType(4,Languages.Resources.QQ),
+            new ContactType(5,Languages.Resources.Hangouts),
+            new ContactType(6,Languages.Resources.ICQ),
+            new ContactType(7,Languages.Resources.Jabber),
+            new ContactType(-1,Languages.Resources.Custom)
         };
 
         private List<ContactType> PostalTypes = new List<ContactType>()
         {
-            new ContactType(1,Resources.HomeAddress),
-            new ContactType(2,Resources.WorkAddress),
-            new ContactType(3,Resources.OtherAddress),
-            new ContactType(0,Resources.Custom)
+            new ContactType(1,Languages.Resources.HomeAddress),
+            new ContactType(2,Languages.Resources.WorkAddress),
+            new ContactType(3,Languages.Resources.OtherAddress),
+            new ContactType(0,Languages.Resources.Custom)
         };
 
         private List<ContactType> OrganizationTypes = new List<ContactType>()
         {
-            new ContactType(1,Resources.Company),
-            new ContactType(2,Resources.Other),
-            new ContactType(0,Resources.Custom)
+            new ContactType(1,Languages.Resources.Company),
+            new ContactType(2,Languages.Resources.Other),
+            new ContactType(0,Languages.Resources.Custom)
         };
         /// <summary>
         /// True until the selected raw id is found among the local contacts. Edit is refused while
@@ -196,7 +196,7 @@ namespace DesktopAppWPF.Pages
                     // top of the base handling.
                     if (args.Cmd != null && "nospace".Equals(args.Cmd.Memo) && args.Cmd.CmdParam == CommandParams.Import)
                     {
-                        MyMessageBox.ShowOkMsgBox(Resources.WarmPrompt, Resources.SDCardFullPrompt, true);
+                        MyMessageBox.ShowOkMsgBox(Languages.Resources.WarmPrompt, Languages.Resources.SDCardFullPrompt, true);
                     }
                 }));
             }
@@ -412,7 +412,7 @@ namespace DesktopAppWPF.Pages
                             break;
                         case TransferEventArgs.TransferEventType.SendCmdError:
                             MyMessageBox.CloseMsgBox();
-                            MyMessageBox.ShowOkMsgBox(Resources.WarmPrompt, Resources.RunCmdFailed + Constant.RETURN + args.EventContent, true);
+                            MyMessageBox.ShowOkMsgBox(Languages.Resources.WarmPrompt, Languages.Resources.RunCmdFailed + Constant.RETURN + args.EventContent, true);
                             break;
                         default:
                             break;
@@ -600,7 +600,7 @@ namespace DesktopAppWPF.Pages
             // The order of the top nodes matters: index 0 is favourites, 1 is contacts with a
             // number, and 2 is all contacts. Both selection restore and the default selection
             // below reach for Allcon[2].
-            PhoneItemType favitem = new PhoneItemType(favcon.ContactData.Count, Resources.FavoriteContacts, "1", null, null);
+            PhoneItemType favitem = new PhoneItemType(favcon.ContactData.Count, Languages.Resources.FavoriteContacts, "1", null, null);
             Allcon.Add(favitem);
 
             int telcount = 0;
@@ -611,9 +611,9 @@ namespace DesktopAppWPF.Pages
                     telcount++;
                 }
             }
-            PhoneItemType havetelitem = new PhoneItemType(telcount, Resources.Havetelcon, "1", null, null);
+            PhoneItemType havetelitem = new PhoneItemType(telcount, Languages.Resources.Havetelcon, "1", null, null);
             Allcon.Add(havetelitem);
-            PhoneItemType item = new PhoneItemType(contactdatas.ContactData.Count, Resources.AllContact, "1", null, null);
+            PhoneItemType item = new PhoneItemType(contactdatas.ContactData.Count, Languages.Resources.AllContact, "1", null, null);
             Allcon.Add(item);
 
             // Accounts missing a name or type, and SIM accounts, get no node here. SIM accounts
@@ -646,7 +646,7 @@ namespace DesktopAppWPF.Pages
                             }
                         }
 
-                        PhoneItemType nogroup = new PhoneItemType(nggroupitem, Resources.NoGrouping, "3", account.ACCOUNT_NAME, account.ACCOUNT_TYPE);
+                        PhoneItemType nogroup = new PhoneItemType(nggroupitem, Languages.Resources.NoGrouping, "3", account.ACCOUNT_NAME, account.ACCOUNT_TYPE);
                         typeitem3.Children.Add(nogroup);
                         foreach (GroupItem gitem in contacts.groups)
                         {
@@ -687,7 +687,7 @@ namespace DesktopAppWPF.Pages
             // when there is at least one such contact.
             if (snn_acount_con > 0)
             {
-                PhoneItemType typeitemNS = new PhoneItemType(snn_acount_con, Resources.UnknownAccount, "2", null, null);
+                PhoneItemType typeitemNS = new PhoneItemType(snn_acount_con, Languages.Resources.UnknownAccount, "2", null, null);
                 item.Children.Add(typeitemNS);
             }
 
@@ -802,15 +802,15 @@ namespace DesktopAppWPF.Pages
             contextMenu.Items.Add(toGroups);
             contextMenu.Items.Add(moveOutGroups);
             mAddAsFav.Name = "mAddAsFav";
-            mAddAsFav.Header = Resources.AddFav;
+            mAddAsFav.Header = Languages.Resources.AddFav;
             mAddAsFav.Click += AddAsFav;
             mCancelFav.Name = "mCancelFav";
-            mCancelFav.Header = Resources.CancelFav;
+            mCancelFav.Header = Languages.Resources.CancelFav;
             mCancelFav.Click += CancelFav;
             toGroups.Name = "toGroups";
-            toGroups.Header = Resources.AddToGroups;
+            toGroups.Header = Languages.Resources.AddToGroups;
             moveOutGroups.Name = "moveOutGroups";
-            moveOutGroups.Header = Resources.MoveOutGroups;
+            moveOutGroups.Header = Languages.Resources.MoveOutGroups;
 
             foreach (GroupItem groupItem in contacts.groups)
             {
@@ -901,7 +901,7 @@ namespace DesktopAppWPF.Pages
             ChangeAllCheckbox();
             if (contractDataGrid.SelectedItems.Count > 0)
             {
-                TotalContacts.Text = string.Format(Resources.TotalContactSelected, contractDataGrid.SelectedItems.Count);
+                TotalContacts.Text = string.Format(Languages.Resources.TotalContactSelected, contractDataGrid.SelectedItems.Count);
                 DeleteBtn.IsEnabled = true;
                 Right_click(contractDataGrid, null);
                 DetailShow.Visibility = Visibility.Visible;
@@ -991,7 +991,7 @@ namespace DesktopAppWPF.Pages
                             NotelTiB.TextAlignment = TextAlignment.Right;
                             NotelTiB.VerticalAlignment = VerticalAlignment.Top;
                             NotelTiB.FontSize = 13;
-                            NotelTiB.Text = Resources.Comment2 + "：";
+                            NotelTiB.Text = Languages.Resources.Comment2 + "：";
                             textb.FontSize = 13;
                             textb.MinHeight = 19;
                             textb.Margin = new Thickness(0, 5, 0, 0);
@@ -1053,7 +1053,7 @@ namespace DesktopAppWPF.Pages
             }
             else
             {
-                TotalContacts.Text = string.Format(Resources.TotalContacts, (this.DataContext as ContactDatas).ContactData.Count);
+                TotalContacts.Text = string.Format(Languages.Resources.TotalContacts, (this.DataContext as ContactDatas).ContactData.Count);
                 DeleteBtn.IsEnabled = false;
                 DetailShow.Visibility = Visibility.Hidden;
                 ModifyShow.Visibility = Visibility.Hidden;
@@ -1307,7 +1307,7 @@ namespace DesktopAppWPF.Pages
                 OpenFileDialog openFileDialog = new OpenFileDialog();
                 openFileDialog.Multiselect = true;
                 openFileDialog.InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-                openFileDialog.Filter = Resources.ImgFile + "(*.jpg,*.png)|*.jpg;*.png";
+                openFileDialog.Filter = Languages.Resources.ImgFile + "(*.jpg,*.png)|*.jpg;*.png";
                 openFileDialog.FilterIndex = 2;
                 openFileDialog.RestoreDirectory = true;
                 bool? dialogResult = openFileDialog.ShowDialog();
@@ -1363,7 +1363,7 @@ namespace DesktopAppWPF.Pages
             catch (Exception ex)
             {
                 bmp = null;
-                MyMessageBox.ShowOkMsgBox(Resources.WarmPrompt, Resources.SelectOtherPic, true);
+                MyMessageBox.ShowOkMsgBox(Languages.Resources.WarmPrompt, Languages.Resources.SelectOtherPic, true);
 
                 MyDebug.WriteLine("ByteArrayToBitmapImage 2 err:" + ex.Message);
             }
@@ -1711,7 +1711,7 @@ namespace DesktopAppWPF.Pages
                             Rawids.rawIDs.Add(contact.rawid);
                             delconlist.Add(contact);
                         }
-                        MyMessageBox.ShowOkCancelMsgBox(Resources.WarmPrompt, String.Format(Resources.DeleteContactAreYouSure, Rawids.rawIDs.Count), true);
+                        MyMessageBox.ShowOkCancelMsgBox(Languages.Resources.WarmPrompt, String.Format(Languages.Resources.DeleteContactAreYouSure, Rawids.rawIDs.Count), true);
 
                         if (MyMessageBox.mbr == System.Windows.MessageBoxResult.OK)
                         {
@@ -1727,7 +1727,7 @@ namespace DesktopAppWPF.Pages
                     }
                     else
                     {
-                        MyMessageBox.ShowOkMsgBox(Resources.WarmPrompt, Resources.PleaseSelectDeleteContact, true);
+                        MyMessageBox.ShowOkMsgBox(Languages.Resources.WarmPrompt, Languages.Resources.PleaseSelectDeleteContact, true);
                     }
                 }
                 catch (Exception ex)
@@ -2105,7 +2105,7 @@ namespace DesktopAppWPF.Pages
                 if (con.mAvatorInfo == null && (con.mEmailList.Count == 0) && (!includegroup)
                     && (con.mImList.Count == 0) && con.mNameInfo.DISPLAY_NAME == "" && con.mNoteInfo.NOTE == "" && (con.mOrganizationList.Count == 0) && (con.mPhoneList.Count == 0) && (con.mPostalList.Count == 0))
                 {
-                    MyMessageBox.ShowOkMsgBox(Resources.WarmPrompt, Resources.Nodata, true);
+                    MyMessageBox.ShowOkMsgBox(Languages.Resources.WarmPrompt, Languages.Resources.Nodata, true);
                     return;
                 }
 
@@ -2183,7 +2183,7 @@ namespace DesktopAppWPF.Pages
                         OpenFileDialog openFileDialog = new OpenFileDialog();
                         openFileDialog.Multiselect = true;
                         openFileDialog.InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-                        openFileDialog.Filter = Resources.VCardFile + "(*.vcf)|*.vcf";
+                        openFileDialog.Filter = Languages.Resources.VCardFile + "(*.vcf)|*.vcf";
                         openFileDialog.FilterIndex = 2;
                         openFileDialog.RestoreDirectory = true;
                         bool? dialogResult = openFileDialog.ShowDialog();
@@ -2271,8 +2271,8 @@ namespace DesktopAppWPF.Pages
                         if (isoutlook == false)
                         {
                             SaveFileDialog vcfdialog = new SaveFileDialog();
-                            vcfdialog.Filter = Resources.VCardFile + "(*.vcf)|*.vcf";
-                            vcfdialog.Title = Resources.SaveAs;
+                            vcfdialog.Filter = Languages.Resources.VCardFile + "(*.vcf)|*.vcf";
+                            vcfdialog.Title = Languages.Resources.SaveAs;
                             vcfdialog.RestoreDirectory = true;
                             vcfdialog.FileName = "vCard-(" + DateTime.Now.ToString("yyyyMMddHHmmss") + ")";
 
@@ -2308,7 +2308,7 @@ namespace DesktopAppWPF.Pages
                 }
                 else
                 {
-                    MyMessageBox.ShowOkMsgBox(Resources.WarmPrompt, Resources.HaveNoContactToExport, true);
+                    MyMessageBox.ShowOkMsgBox(Languages.Resources.WarmPrompt, Languages.Resources.HaveNoContactToExport, true);
                 }
             }
         }
@@ -2676,7 +2676,7 @@ namespace DesktopAppWPF.Pages
                         item.IsEnabled = true;
                         // A group tagged with an account is enabled only for contacts of exactly
                         // that account name and type. A group without an account is enabled only
-                        // when the account text equals Resources.UnknownAccount.
+                        // when the account text equals Languages.Resources.UnknownAccount.
                         if ((item.Tag as ContactAccount).ACCOUNT_NAME != null && (item.Tag as ContactAccount).ACCOUNT_TYPE != null)
                         {
                             if ((item.Tag as ContactAccount).ACCOUNT_NAME != tem || (item.Tag as ContactAccount).ACCOUNT_TYPE != tem2)
@@ -2684,7 +2684,7 @@ namespace DesktopAppWPF.Pages
                                 item.IsEnabled = false;
                             }
                         }
-                        else if (tem != Resources.UnknownAccount)
+                        else if (tem != Languages.Resources.UnknownAccount)
                         {
                             item.IsEnabled = false;
                         }
@@ -2699,7 +2699,7 @@ namespace DesktopAppWPF.Pages
                                 item.IsEnabled = false;
                             }
                         }
-                        else if (tem != Resources.UnknownAccount)
+                        else if (tem != Languages.Resources.UnknownAccount)
                         {
                             item.IsEnabled = false;
                         }
@@ -2792,15 +2792,15 @@ namespace DesktopAppWPF.Pages
                     switch (temp.Ptype)
                     {
                         case "1":
-                            if (temp.Pname == Resources.FavoriteContacts)
+                            if (temp.Pname == Languages.Resources.FavoriteContacts)
                             {
                                 this.DataContext = favcon;
                             }
-                            else if (temp.Pname == Resources.AllContact)
+                            else if (temp.Pname == Languages.Resources.AllContact)
                             {
                                 this.DataContext = contactdatas;
                             }
-                            else if (temp.Pname == Resources.Havetelcon)
+                            else if (temp.Pname == Languages.Resources.Havetelcon)
                             {
                                 foreach (Contact tc in contactdatas.ContactData)
                                 {
@@ -2816,7 +2816,7 @@ namespace DesktopAppWPF.Pages
 
                         case "2":
                             conAccount.Visibility = Visibility.Hidden;
-                            if (temp.Pname == Resources.UnknownAccount)
+                            if (temp.Pname == Languages.Resources.UnknownAccount)
                             {
                                 foreach (Contact con in contactdatas.ContactData)
                                 {
@@ -2848,7 +2848,7 @@ namespace DesktopAppWPF.Pages
                             conAccount.Visibility = Visibility.Hidden;
                             // Group membership comes from the cached local contacts, so SIM
                             // contacts never appear under a group node.
-                            if (temp.Pname != Resources.NoGrouping)
+                            if (temp.Pname != Languages.Resources.NoGrouping)
                             {
                                 foreach (UserContactItems u in contacts.localContacts)
                                 {
@@ -2905,7 +2905,7 @@ namespace DesktopAppWPF.Pages
                         DeleteBtn.IsEnabled = false;
                         ExportBtn.IsEnabled = false;
                     }
-                    TotalContacts.Text = string.Format(Resources.TotalContacts, (this.DataContext as ContactDatas).ContactData.Count);
+                    TotalContacts.Text = string.Format(Languages.Resources.TotalContacts, (this.DataContext as ContactDatas).ContactData.Count);
                     ChangeAllCheckbox();
                 }
             }

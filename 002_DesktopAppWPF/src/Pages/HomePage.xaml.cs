@@ -25,7 +25,7 @@ namespace DesktopAppWPF.Pages
         public static bool RestoreSpaceTag;
         bool isGet = false;
         private long mLastClickTickets;
-        private string[] BatteryStatus = { Resources.UnKnown, Resources.Charging, "" ,"", Resources.ChargeFull };
+        private string[] BatteryStatus = { Languages.Resources.UnKnown, Languages.Resources.Charging, "" ,"", Languages.Resources.ChargeFull };
         DispatcherTimer timer;
         public HomePage(SysInfoClass si)
         {
@@ -113,7 +113,7 @@ namespace DesktopAppWPF.Pages
                     {
                         CloseProgressWindow(ProgressType.Two);
                         ProgressIndeterminate.HideProgress();
-                        MyMessageBox.ShowOkMsgBox(Resources.WarmPrompt, Resources.RunCmdFailed, true);
+                        MyMessageBox.ShowOkMsgBox(Languages.Resources.WarmPrompt, Languages.Resources.RunCmdFailed, true);
                     }
                     if (args.Cmd != null && "nospace".Equals(args.Cmd.Memo) && args.Cmd.Cmd == DeviceCmd.OneKey)
                     {
@@ -126,7 +126,7 @@ namespace DesktopAppWPF.Pages
                         else if (args.Cmd.CmdParam == CommandParams.BackupPrepare)
                         {
                             ProgressIndeterminate.HideProgress();
-                            MyMessageBox.ShowOkMsgBox(Resources.WarmPrompt, string.Format(Resources.NoEnoughSpaceToBackup,args.Cmd.Data), true);
+                            MyMessageBox.ShowOkMsgBox(Languages.Resources.WarmPrompt, string.Format(Languages.Resources.NoEnoughSpaceToBackup,args.Cmd.Data), true);
                             // Returning here skips the restoresdfile check below. args.Cmd.Data
                             // fills the placeholder of the space message.
                             return;
@@ -137,7 +137,7 @@ namespace DesktopAppWPF.Pages
                     if (args.Cmd != null && "restoresdfile".Equals(args.Cmd.Memo1))
                     {
                         CloseProgressWindow(ProgressType.Two);
-                        MyMessageBox.ShowOkMsgBox(Resources.WarmPrompt, Resources.NoEnoughSpaceToRestore, true);
+                        MyMessageBox.ShowOkMsgBox(Languages.Resources.WarmPrompt, Languages.Resources.NoEnoughSpaceToRestore, true);
                     }
                 }));
             }
@@ -195,7 +195,7 @@ namespace DesktopAppWPF.Pages
                                     case CommandParams.Add://backup ok
                                     case CommandParams.Export:
                                         CloseProgressWindow(ProgressType.Two);
-                                        MyMessageBox.ShowOkMsgBox(Resources.Complete, Resources.BackupSuccess,true);
+                                        MyMessageBox.ShowOkMsgBox(Languages.Resources.Complete, Languages.Resources.BackupSuccess,true);
 
                                         break;
                                     case CommandParams.Import://restore ok
@@ -216,7 +216,7 @@ namespace DesktopAppWPF.Pages
                                         MyMessageBox.CloseMsgBox();
                                         // This wait box stays open until CheckRestoreDone closes
                                         // it on a full match.
-                                        MyMessageBox.ShowWaitBox(Resources.Processing, Resources.WaitForDeviceRestoreOK, true);
+                                        MyMessageBox.ShowWaitBox(Languages.Resources.Processing, Languages.Resources.WaitForDeviceRestoreOK, true);
                                         break;
                                     case CommandParams.Get://get one key
                                         CloseProgressWindow(ProgressType.Two);
@@ -537,12 +537,12 @@ namespace DesktopAppWPF.Pages
                 // reported now, in place of the done message, and cleared before the next restore.
                 if (RestoreSpaceTag == true)
                 {
-                    MyMessageBox.ShowOkMsgBox(Resources.WarmPrompt, Resources.NoEnoughSpaceToRestore, true);
+                    MyMessageBox.ShowOkMsgBox(Languages.Resources.WarmPrompt, Languages.Resources.NoEnoughSpaceToRestore, true);
                     RestoreSpaceTag = false;
                 }
                 else
                 {
-                    MyMessageBox.ShowOkMsgBox(Resources.Complete, Resources.RestoreDone, true);
+                    MyMessageBox.ShowOkMsgBox(Languages.Resources.Complete, Languages.Resources.RestoreDone, true);
                 }
             }
         }
@@ -645,17 +645,17 @@ namespace DesktopAppWPF.Pages
                                 }
                                 break;
                             case TransferEventArgs.TransferEventType.BackupCompare:
-                                ProgressIndeterminate.ShowWaitProgress(Resources.Processing, Resources.BackupingPleaseWait,false);         
+                                ProgressIndeterminate.ShowWaitProgress(Languages.Resources.Processing, Languages.Resources.BackupingPleaseWait,false);         
                                 break;
                             case TransferEventArgs.TransferEventType.RestorePrepare:
-                                ProgressIndeterminate.ShowWaitProgress(Resources.Processing, Resources.RetoringPleaseWait,false); 
+                                ProgressIndeterminate.ShowWaitProgress(Languages.Resources.Processing, Languages.Resources.RetoringPleaseWait,false); 
                                 break;
                             case TransferEventArgs.TransferEventType.SendCmdError:
                                 // Any open message box and wait progress are closed before the
                                 // error box is shown.
                                 MyMessageBox.CloseMsgBox();
                                 ProgressIndeterminate.HideProgress();
-                                MyMessageBox.ShowOkMsgBox(Resources.WarmPrompt, Resources.RunCmdFailed + Constant.RETURN + args.EventContent, true);
+                                MyMessageBox.ShowOkMsgBox(Languages.Resources.WarmPrompt, Languages.Resources.RunCmdFailed + Constant.RETURN + args.EventContent, true);
                                 break;
                             default:
                                 break;
@@ -744,28 +744,28 @@ namespace DesktopAppWPF.Pages
                 }
             }
             bool flag = false;
-            string result = Resources.RestoreHintHead;
+            string result = Languages.Resources.RestoreHintHead;
             // Joining the entries tests whether any is still non-blank; a fully matched list adds
             // nothing to the message.
             if (ctu.Length > 0 && !string.IsNullOrEmpty(string.Join("", ctu)))
             {
-                result += Constant.RETURN + Resources.Contacts + ":" + string.Join(Constant.RETURN, ctu);
+                result += Constant.RETURN + Languages.Resources.Contacts + ":" + string.Join(Constant.RETURN, ctu);
                 flag = true;
             }
             if (clu.Length > 0 && !string.IsNullOrEmpty(string.Join("", clu)))
             {
-                result += Constant.RETURN + Resources.Calendar + "：" + string.Join(Constant.RETURN, clu);
+                result += Constant.RETURN + Languages.Resources.Calendar + "：" + string.Join(Constant.RETURN, clu);
                 flag = true;
             }
             if (flag)
             {
-                result = result + Constant.RETURN + Resources.RestoreHintEnd;
+                result = result + Constant.RETURN + Languages.Resources.RestoreHintEnd;
                 // Blank entries joined with Constant.RETURN leave empty lines. Runs of two or more
                 // "\r\n" become a single Constant.RETURN.
                 string r = "(\\r\\n){2,}";
                 result = Regex.Replace(result, r, Constant.RETURN);
                 MyMessageBox.CloseMsgBox();
-                MyMessageBox.ShowOnekeyAccountMsgBox(Resources.WarmPrompt, result);
+                MyMessageBox.ShowOnekeyAccountMsgBox(Languages.Resources.WarmPrompt, result);
                 // Any other answer sends nothing further, so the restore stops here.
                 if (MyMessageBox.mbr == MessageBoxResult.OK)
                 {
@@ -790,7 +790,7 @@ namespace DesktopAppWPF.Pages
                 }
                 else
                 {
-                    mSDInfo.Text = Resources.SDCardInfo + ProcessShowInfo(sic.sdinfo);
+                    mSDInfo.Text = Languages.Resources.SDCardInfo + ProcessShowInfo(sic.sdinfo);
                     SetProgressAndPer(mSDProgress, mSDPercentage, sic.sdinfo);
                 }                
                 if (sic.removablesdinfo == "0/0")
@@ -802,25 +802,25 @@ namespace DesktopAppWPF.Pages
                 {
                     externalCardPanel.Visibility = Visibility.Visible;
                     mSDManager.Visibility = Visibility.Visible;
-                    mExternalCardInfo.Text = Resources.ExternalCardInfo + ProcessShowInfo(sic.removablesdinfo);
+                    mExternalCardInfo.Text = Languages.Resources.ExternalCardInfo + ProcessShowInfo(sic.removablesdinfo);
                     SetProgressAndPer(mExternalCardProgress, mExternalCardPercentage, sic.removablesdinfo);
                     SetDeviceSDStorage(sic.removablesdinfo);
                 }
-                mVersionInfo.Text = Resources.VersionInfo + sic.versioninfo;
-                mDeviceSerial.Text = Resources.HardwareSerial + Utils.DeviceSerial;
-                mMemInfo.Text = Resources.MemoryInfo + ProcessShowInfo(sic.meminfo);
+                mVersionInfo.Text = Languages.Resources.VersionInfo + sic.versioninfo;
+                mDeviceSerial.Text = Languages.Resources.HardwareSerial + Utils.DeviceSerial;
+                mMemInfo.Text = Languages.Resources.MemoryInfo + ProcessShowInfo(sic.meminfo);
                 SetProgressAndPer(mMemProgress, mMemPercentage, sic.meminfo);
-                mBatteryInfo.Text = Resources.BatteryInfo + sic.batteryinfo + "%";
+                mBatteryInfo.Text = Languages.Resources.BatteryInfo + sic.batteryinfo + "%";
                 int status=0;
                 // An unparsable status leaves 0. Only 2 and 5 have labels in BatteryStatus, at
                 // index status - 1, and that label replaces the percentage text.
                 int.TryParse(sic.batterystatus,out status);
                 if (status == 2 || status == 5)
                 {
-                    mBatteryInfo.Text = Resources.BatteryStatus + BatteryStatus[status-1];
+                    mBatteryInfo.Text = Languages.Resources.BatteryStatus + BatteryStatus[status-1];
                 }
                 mIMEI.Text = sic.imei;
-                mBuildVerInfo.Text = Resources.SystemVersion + sic.buildversion;
+                mBuildVerInfo.Text = Languages.Resources.SystemVersion + sic.buildversion;
                 mDeviceName.Text = ": " + Utils.DeviceName;
                 mDeviceImg.Source = new BitmapImage(new Uri(Utils.GetDeviceImage(Utils.DeviceName,sic.isDockMode)));
             }
@@ -1025,7 +1025,7 @@ namespace DesktopAppWPF.Pages
                 }
                 else
                 {
-                    MyMessageBox.ShowOkMsgBox(Resources.WarmPrompt, Resources.PleaseSelectBackupContent, true);
+                    MyMessageBox.ShowOkMsgBox(Languages.Resources.WarmPrompt, Languages.Resources.PleaseSelectBackupContent, true);
                 }
             }
         }

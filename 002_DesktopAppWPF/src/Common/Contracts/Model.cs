@@ -45,6 +45,11 @@ namespace DesktopAppWPF.Common.Contracts
     [DataContract]
     public class CommonContract
     {
+        /// <summary>
+        /// The phone's true value in int flags such as a calendar event's allDay.
+        /// </summary>
+        public const int YES = 1;
+
         [DataMember]
         public DeviceCmd Cmd { get; set; }
         [DataMember]
