@@ -1,9 +1,7 @@
 using System;
 using System.Text;
 using System.Runtime.Serialization;
-using DesktopAppWPF.Common.Interface;
 using System.Windows.Media.Imaging;
-using DesktopAppWPF.Presenter.Image;
 
 namespace DesktopAppWPF.Common.Contracts
 {
@@ -47,6 +45,11 @@ namespace DesktopAppWPF.Common.Contracts
     [DataContract]
     public class CommonContract
     {
+        /// <summary>
+        /// The phone's true value in int flags such as a calendar event's allDay.
+        /// </summary>
+        public const int YES = 1;
+
         [DataMember]
         public DeviceCmd Cmd { get; set; }
         [DataMember]
