@@ -342,11 +342,11 @@ namespace DesktopAppWPF.Pages
                                 }
                                 SMSListBox_SelectionChanged(smsListBox, null);
                                 // More batches go out only while the progress window was not
-                                // cancelled and entries are still queued. Otherwise the queue is
+                                // cancelled and queued entries are still unanswered. Otherwise the queue is
                                 // dropped and the wait window closes. This is also the path for
                                 // single deletes and deletions of 10 or fewer, whose queue was
                                 // already emptied when they were sent.
-                                if (!ProgressWindow.GetCancelValue() && msgsForDelete.SmsList.Count > 0)
+                                if (!ProgressWindow.GetCancelValue() && msgsForDelete.SmsList.Count > delIndex + messagesfordelete.SmsList.Count)
                                 {
                                     // delIndex advances by the size of each reply, which counts
                                     // the entries the device acknowledged rather than the size of
@@ -503,18 +503,15 @@ namespace DesktopAppWPF.Pages
         /// </summary>
         private void RefreshGrid(String id)
         {
-            // The index is ContactData's count, so this reads the entry appended in
-            // OnCommandSuccess only while localContacts holds exactly one more item than
-            // ContactData.
-            int count=ContactsPage.contactdatas.ContactData.Count;
-            UserContactItems contactItem=CacheManager.Instance.Contacts.localContacts[count];
+            // uci is the contact just appended to localContacts in OnCommandSuccess.
+            UserContactItems contactItem=uci;
             Contact contact = new Contact();
             String[] result;
             // The second comma-separated field is the raw contact id, so "x,42" gives 42. Fewer
             // than two fields throws, and the exception is logged by the caller's catch.
             result = id.Split(',');
             contact.rawid = Convert.ToInt64(result[1]);
-            CacheManager.Instance.Contacts.localContacts[count].raw_contact_id = Convert.ToInt64(result[1]);
+            contactItem.raw_contact_id = Convert.ToInt64(result[1]);
             contact.name = contactItem.mNameInfo.DISPLAY_NAME;
             if (contactItem.mContactAccount != null)
             {

@@ -83,9 +83,13 @@ namespace DesktopAppWPF.Pages {
         //加载联系人
         private void TcpSendThread_OnCommandSuccess(CommandProcessArgs args)
         {
-            var len = (DesktopAppWPF.Common.Contracts.ContactData)(args.Obj);
+            if (args.Cmd.Cmd != DesktopAppWPF.Common.DeviceCmd.Contact || args.Cmd.CmdParam != DesktopAppWPF.Common.CommandParams.Get)
+            {
+                return;
+            }
+            var len = args.Obj as DesktopAppWPF.Common.Contracts.ContactData;
 
-            if (contacts != null)
+            if (contacts != null && len != null)
             {
 
                 GetContactsInfoDone(len);
@@ -103,7 +107,12 @@ namespace DesktopAppWPF.Pages {
                     // ProcessContacts only appends, so clearing first keeps a second reply from
                     // duplicating every row.
                     contactdatas.ContactData.Clear();
-                    DesktopAppWPF.Common.CacheManager.Instance.Contacts.Merge(contactsinfo);
+                    // The page under this dialog caches the same reply (PageBase), so it is merged
+                    // here only if that has not happened yet.
+                    bool cached = (contactsinfo.localContacts != null && contactsinfo.localContacts.Any(c => contacts.localContacts.Contains(c)))
+                        || (contactsinfo.simContacts != null && contactsinfo.simContacts.Any(c => contacts.simContacts.Contains(c)));
+                    if (!cached)
+                        DesktopAppWPF.Common.CacheManager.Instance.Contacts.Merge(contactsinfo);
                     ProcessContacts();
                    
                 }));

@@ -32,6 +32,8 @@ namespace DesktopAppWPF.Pages
         public MessageReceivedWindow()
         {
             InitializeComponent();
+            // However the window closes, PageBase then opens a new one for the next message.
+            this.Closed += (s, e) => this.isClosed = true;
         }
 
         #region 供外部调用的接口

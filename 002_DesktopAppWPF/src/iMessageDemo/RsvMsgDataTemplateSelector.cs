@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using DesktopAppWPF.Common.Contracts;
-using DesktopAppWPF.IDCommon;
 
 namespace iMessageDemo
 {
