@@ -88,17 +88,4 @@ namespace DesktopAppWPF.Common.Contracts
         [DataMember]
         public long FileIdInDB { get; set; }
     }
-
-    /// <summary>
-    /// The phone's contact and calendar accounts, the reply to {OneKey, GetAccount}.
-    /// </summary>
-    [DataContract]
-    public class AccountsContract
-    {
-        [DataMember]
-        public List<ContactAccount> mCtuList { get; set; }
-
-        [DataMember]
-        public List<CalendarSingleUserItem> mCluList { get; set; }
-    }
 }
