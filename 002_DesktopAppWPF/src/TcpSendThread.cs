@@ -20,15 +20,12 @@ namespace DesktopAppWPF
         public delegate void TransferEventHandler(TransferEventArgs args);
         public delegate void ProcessCommandHandler(CommandProcessArgs cmdArgs);
         public delegate void CommandProgressChangeHandler(ProgressArg arg);
+        public delegate void FinishReceiverSDFoldersEventHandler(string sdFolders);
 
         public static event TransferEventHandler OnTransferEvent;
         public static event ProcessCommandHandler OnCommandSuccess;
         public static event ProcessCommandHandler OnCommandFail;
         public static event CommandProgressChangeHandler OnCommandProgressChanged;
-        /// <summary>
-        /// The phone's storage folders, "a;b;", the reply to {OneKey, SdFolders}.
-        /// </summary>
-        public delegate void FinishReceiverSDFoldersEventHandler(string folders);
         public static event FinishReceiverSDFoldersEventHandler FinishReceiverSDFoldersEvent;
 
         private static Thread mTcpSendThread = new Thread(TcpSendThreadProc);
@@ -100,7 +97,7 @@ namespace DesktopAppWPF
             IsConnect = bRes;
         }
 
-        public static void RaiseCmdSucessEvent(CommonContract cc, object obj)
+        public static void RaiseCmdSucessEvent(CommonContract cc, object obj = null)
         {
             if (OnCommandSuccess != null)
             {
@@ -157,7 +154,7 @@ namespace DesktopAppWPF
             }
         }
 
-        public static void RaiseTransferEvent(TransferEventArgs.TransferEventType type, string info, CommonContract cc)
+        public static void RaiseTransferEvent(TransferEventArgs.TransferEventType type, string info, CommonContract cc = null)
         {
             if (OnTransferEvent != null)
             {
@@ -176,12 +173,15 @@ namespace DesktopAppWPF
             }
         }
 
-        public static void RaiseFinishReceiverSDFoldersEvent(string folders)
+        /// <summary>
+        /// Hands the phone's SD folder list (the reply to OneKey/SdFolders) to the folder window.
+        /// </summary>
+        public static void RaiseFinishReceiverSDFoldersEvent(string sdFolders)
         {
             FinishReceiverSDFoldersEventHandler handler = FinishReceiverSDFoldersEvent;
             if (handler != null)
             {
-                handler(folders);
+                handler(sdFolders);
             }
         }
 
