@@ -45,8 +45,6 @@ namespace DesktopAppWPF.Common
         public const string LANGUAGE_DEFAULT_DES = "1033";
         public const string DATETIME_FORMAT = "yyyy/MM/dd HH:mm";
         public const string DATETIME_ALLDAY_FORMAT = "yyyy/MM/dd";
-        public const long MIN_DAY_MINUTE_COUNT = 1440L;
-        public const long MIN_WEEK_MINUTE_COUNT = 10080L;
 
         public static readonly Guid ADB_INTERFACE_CLASS_GUID = new Guid("{3F966BD9-FA04-4ec5-991C-D326973B5128}");
 
