@@ -6,7 +6,6 @@ using System.Windows.Documents;
 using System.Windows.Threading;
 using DesktopAppWPF.Languages;
 using DesktopAppWPF.Common;
-using MelriTec.Properties;
 
 namespace DesktopAppWPF.Pages
 {
