@@ -211,7 +211,7 @@ namespace DesktopAppWPF.Pages
                                         ShowProgressWindow(ProgressType.Wait, false, false);
                                         break;
                                     case CommandParams.Export:
-                                        OutlookUtil.StopCalendarExportToOutlook();
+                                        OutlookUtil.StopCalendarExportToOutlook(false);
                                         ShowProgressWindow(ProgressType.OnlyOne, false, false);
                                         break;
                                     case CommandParams.Get:
