@@ -1311,7 +1311,7 @@ namespace UserOutlook
             // Only the first character is read as the number, so "2TU" gives 2. A value that
             // starts with a non-digit, such as "-1FR" or "TU", makes int.Parse throw. That
             // exception has no handler here and goes to the calling method's catch.
-            rrp.Interval = int.Parse(weeks.ElementAt(0).ToString());
+            rrp.Instance = int.Parse(weeks.ElementAt(0).ToString());
         }
 
         /// <summary>
