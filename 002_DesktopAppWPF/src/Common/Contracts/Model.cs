@@ -46,7 +46,7 @@ namespace DesktopAppWPF.Common.Contracts
     public class CommonContract
     {
         /// <summary>
-        /// Android's true for 0/1 flags such as a calendar event's allDay.
+        /// The phone's true value in int flags such as a calendar event's allDay.
         /// </summary>
         public const int YES = 1;
 
