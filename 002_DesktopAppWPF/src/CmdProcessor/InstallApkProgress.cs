@@ -1,4 +1,4 @@
-using AsusDdmLib;
+using BriveriaDdmLib;
 using DesktopAppWPF.Common;
 
 namespace DesktopAppWPF.CmdProcessor

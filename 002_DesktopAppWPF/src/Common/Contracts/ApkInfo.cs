@@ -48,4 +48,20 @@ namespace DesktopAppWPF.Common.Contracts
             AppNamePathList = new List<NamePathItem>();
         }
     }
+
+    /// <summary>
+    /// The installed apps the device sends for an APK Get: this list as JSON, then one
+    /// length-prefixed icon per app in the same order.
+    /// </summary>
+    [DataContract]
+    public class ApksInfoContract
+    {
+        [DataMember(Name = "ls")]
+        public List<AndroidApp> AppList { get; set; }
+
+        public ApksInfoContract()
+        {
+            AppList = new List<AndroidApp>();
+        }
+    }
 }
