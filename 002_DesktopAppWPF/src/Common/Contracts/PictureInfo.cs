@@ -81,4 +81,45 @@ namespace DesktopAppWPF.Common.Contracts
             mPictureList = new ObservableCollection<PictureItem>();
         }
     }
+
+    /// <summary>
+    /// A node of the picture and video trees: Ptype "1" is the root, "2" a category, "3" a folder.
+    /// Count rises as thumbnails arrive and is bound, so it notifies; DefaultCount holds the full
+    /// number that a cancel restores.
+    /// </summary>
+    public class PictureItemType : BindableBase
+    {
+        private int count;
+
+        public string HeadName { get; set; }
+        public string Ptype { get; set; }
+        public int DefaultCount { get; set; }
+        public string PicPath { get; set; }
+        public ObservableCollection<PictureItemType> Children { get; private set; }
+
+        public int Count
+        {
+            get { return count; }
+            set { SetProperty(ref count, value, "Count"); }
+        }
+
+        public PictureItemType(string headName, string ptype, int count, string picPath)
+        {
+            HeadName = headName;
+            Ptype = ptype;
+            Count = DefaultCount = count;
+            PicPath = picPath;
+            Children = new ObservableCollection<PictureItemType>();
+        }
+    }
+
+    /// <summary>
+    /// One folder of pictures or videos while the tree is grouped.
+    /// </summary>
+    public class PicFolder
+    {
+        public string Name { get; set; }
+        public int Count { get; set; }
+        public string PicPath { get; set; }
+    }
 }
