@@ -204,9 +204,11 @@ namespace DesktopAppWPF.Pages
                                         MyDebug.WriteLine("StartMusic err:" + ex.Message);
                                     }
                                 }
-                                MainWindow.bIsExportOpen = false;
                                 MainWindow.mExportOpenPath = "";
                             }
+                            // Cleared after a cancelled play too, so the next folder export
+                            // keeps the "(n)" names.
+                            MainWindow.bIsExportOpen = false;
                             break;
                     }
                 }));
@@ -915,6 +917,8 @@ namespace DesktopAppWPF.Pages
             // Selecting the root raises treeview_SelectionChanged, which refills the grid with all
             // songs and resets the status line.
             tvProperties.ItemsSource = musicTypeList;
+            // A new list gets its containers on the next layout pass; UpdateLayout builds them now.
+            tvProperties.UpdateLayout();
             TreeViewItem ttt = (TreeViewItem)tvProperties.ItemContainerGenerator.ContainerFromItem(tvProperties.Items[0]);
             ttt.IsSelected = true;
             ttt.IsExpanded = true;

@@ -263,9 +263,11 @@ namespace DesktopAppWPF.Pages
                                         MyDebug.WriteLine("StartPicture err:" + ex.Message);
                                     }
                                 }
-                                MainWindow.bIsExportOpen = false;
                                 MainWindow.mExportOpenPath = "";
                             }
+                            // Cleared after a cancelled open too, so the next folder export
+                            // keeps the "(n)" names.
+                            MainWindow.bIsExportOpen = false;
                             break;
                     }
                     ChangeButtonsStatus();

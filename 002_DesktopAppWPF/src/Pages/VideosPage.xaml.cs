@@ -342,9 +342,11 @@ namespace DesktopAppWPF.Pages
                                             MyDebug.WriteLine("StartVideo err:" + ex.Message);
                                         }
                                     }
-                                    MainWindow.bIsExportOpen = false;
                                     MainWindow.mExportOpenPath = "";
                                 }
+                                // Cleared after a cancelled play too, so the next folder export
+                                // keeps the "(n)" names.
+                                MainWindow.bIsExportOpen = false;
                             }
                             break;
                     }
@@ -560,7 +562,7 @@ namespace DesktopAppWPF.Pages
             vedioTypeList[0].Children[0].PicPath = DCIMPath;
             vedioTypeList[0].Children[1].DefaultCount = mv;
             vedioTypeList[0].Children[1].PicPath = MoviesPath;
-            vedioTypeList[0].Children[2].DefaultCount = vc.mVideoList.Count - mv;
+            vedioTypeList[0].Children[2].DefaultCount = vc.mVideoList.Count - mv - dc;
             vedioTypeList[0].Children[2].PicPath = DeviceSDCardPath;
             ProcessFolderList();
             foreach (PicFolder foldItem in vedioFolderList)
