@@ -25,15 +25,25 @@ namespace DesktopAppWPF.Tests
         {
             Utils.bIsUsb = false;
             mPhone = new PhoneAgent("127.0.0.2", DeviceAdbPortMgr.AGENT_SEND_PORT);
-            TcpSendThread.Connect("127.0.0.2");
-            mPhone.Accept();
-            Assert.Equal(DeviceCmd.Connecting, mPhone.ReadCommand().Cmd);
-            mPhone.SendCommand(new CommonContract { Cmd = DeviceCmd.AcceptConnect });
-            for (int i = 0; i < 100 && !TcpSendThread.IsConnected(); i++)
+            try
             {
-                Thread.Sleep(50);
+                TcpSendThread.Connect("127.0.0.2");
+                mPhone.Accept();
+                Assert.Equal(DeviceCmd.Connecting, mPhone.ReadCommand().Cmd);
+                mPhone.SendCommand(new CommonContract { Cmd = DeviceCmd.AcceptConnect });
+                for (int i = 0; i < 100 && !TcpSendThread.IsConnected(); i++)
+                {
+                    Thread.Sleep(50);
+                }
+                Assert.True(TcpSendThread.IsConnected());
             }
-            Assert.True(TcpSendThread.IsConnected());
+            catch
+            {
+                // xunit disposes only a test class it could build; a listener left open would
+                // take the next test's connection.
+                Dispose();
+                throw;
+            }
         }
 
         public void Dispose()
@@ -224,8 +234,16 @@ namespace DesktopAppWPF.Tests
         public ContactsReplyTests()
         {
             mPhone = new PhoneAgent("127.0.0.2", DeviceAdbPortMgr.AGENT_SEND_PORT);
-            mApp.Connect("127.0.0.2", DeviceAdbPortMgr.AGENT_SEND_PORT);
-            mPhone.Accept();
+            try
+            {
+                mApp.Connect("127.0.0.2", DeviceAdbPortMgr.AGENT_SEND_PORT);
+                mPhone.Accept();
+            }
+            catch
+            {
+                Dispose();
+                throw;
+            }
             TcpSendThread.SetConnect(true);
             TcpSendThread.OnCommandSuccess += mSuccess.Add;
             TcpSendThread.OnCommandFail += mFail.Add;
