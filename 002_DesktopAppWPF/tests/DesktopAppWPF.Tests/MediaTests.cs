@@ -63,8 +63,12 @@ namespace DesktopAppWPF.Tests
             Assert.Equal(cmd, sent.Cmd);
             Assert.Equal(CommandParams.Delete, sent.CmdParam);
             Assert.Equal(list, sent.Data);
+            // Events of the connection (ConnectDone, the details request) may come first.
             TransferEventArgs done;
-            Assert.True(mTransfers.TryTake(out done, 10000), "no transfer event");
+            do
+            {
+                Assert.True(mTransfers.TryTake(out done, 10000), "no transfer event for " + cmd);
+            } while (done.RefCmd == null || done.RefCmd.Cmd == DeviceCmd.System);
             Assert.Equal(TransferEventArgs.TransferEventType.SendCmdDone, done.EventType);
             Assert.Equal(cmd, done.RefCmd.Cmd);
             Assert.Equal(CommandParams.Delete, done.RefCmd.CmdParam);
