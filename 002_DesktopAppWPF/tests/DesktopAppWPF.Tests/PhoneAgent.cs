@@ -108,6 +108,25 @@ namespace DesktopAppWPF.Tests
         }
 
         /// <summary>
+        /// Sends one file whose frames the app acknowledges, as in a backup's file pull: after each
+        /// frame the app's flag is read and handed to onFlag; the file ends at a cancel flag.
+        /// </summary>
+        public void SendFileReadingFlags(byte[] data, Action<byte> onFlag)
+        {
+            mStream.Write(BitConverter.GetBytes(data.Length), 0, 4);
+            for (int offset = 0; offset < data.Length; offset += FileFrameSize)
+            {
+                mStream.Write(data, offset, Math.Min(FileFrameSize, data.Length - offset));
+                byte flag = ReadExactly(1)[0];
+                onFlag(flag);
+                if (flag == FlagCancel)
+                {
+                    break;
+                }
+            }
+        }
+
+        /// <summary>
         /// Closes the connection, as a phone that goes away does.
         /// </summary>
         public void Dispose()
