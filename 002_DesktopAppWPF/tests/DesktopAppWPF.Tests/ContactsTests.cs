@@ -15,7 +15,7 @@ namespace DesktopAppWPF.Tests
     /// <summary>
     /// The contacts jobs as the Contacts tab sends them, with the phone played on loopback. Get,
     /// Add and Edit carry UserContactItems, whose avatar holds a WPF image, so they are checked by
-    /// compiling and reading; so is the Outlook side of import and export.
+    /// compiling and reading; so are the page's Outlook steps (OutlookUtil) of import and export.
     /// </summary>
     public class ContactsTests : IDisposable
     {
