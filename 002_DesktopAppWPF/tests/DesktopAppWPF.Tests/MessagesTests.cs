@@ -203,7 +203,7 @@ namespace DesktopAppWPF.Tests
         [Fact]
         public void IncomingSms_PushReachesOnCommandSuccess_AndThePopupShowsIt()
         {
-            SMSEntry incoming = Sms("100-86", 9, MsgBox.Inbox, "0", 42);
+            SMSEntry incoming = Sms("+8610086", 9, MsgBox.Inbox, "0", 42);
             incoming.isreceived = true;
             incoming.date = "2024-05-01 10:00:00";
             Reply(CommandParams.Add, "", incoming);
@@ -215,7 +215,7 @@ namespace DesktopAppWPF.Tests
             Assert.Equal(new[] { "10086" }, mCache.UnreadedSMSThreads);
 
             RsvMessage shown = new RsvMessage(sms);
-            Assert.Equal("100-86", shown.MsgAddress);
+            Assert.Equal("+8610086", shown.MsgAddress);
             Assert.Equal(incoming.body, shown.MsgContent);
             Assert.Equal("2024-05-01 10:00:00", shown.MsgTime);
         }
@@ -242,7 +242,7 @@ namespace DesktopAppWPF.Tests
             var mc = new MessageContract();
             mc.SmsList = new List<SMSEntry>
             {
-                Sms("138 0000 0000", 3, MsgBox.Inbox, "0", 1),
+                Sms("+8613800000000", 3, MsgBox.Inbox, "0", 1),
                 Sms("138-0000-0000", 1, MsgBox.Sent, "1", 2),
                 Sms("10086", 2, MsgBox.Failed, "1", 3),
             };
