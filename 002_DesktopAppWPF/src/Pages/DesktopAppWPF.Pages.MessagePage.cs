@@ -771,11 +771,10 @@ namespace DesktopAppWPF.Pages
 
                         try
                         {
-                            FileStream fs = (FileStream)svaeFileDialog.OpenFile();
                             byte[] writerByte = new UTF8Encoding(true).GetBytes(strJson);
 
                             // Free space on the target folder's drive is checked against the
-                            // encoded payload size before writing.
+                            // encoded payload size before the file is created.
                             long driveAvailableSpace = Utils.GetSysDriveFreeSpace(stdpath);
                             if (driveAvailableSpace < writerByte.Length)
                             {
@@ -783,6 +782,7 @@ namespace DesktopAppWPF.Pages
                                 return;
                             }
 
+                            FileStream fs = (FileStream)svaeFileDialog.OpenFile();
                             fs.Write(writerByte, 0, (int)writerByte.Length);
                             fs.Close();
                         }
