@@ -342,8 +342,8 @@ namespace DesktopAppWPF.Pages
                                 }
                                 SMSListBox_SelectionChanged(smsListBox, null);
                                 // More batches go out only while the progress window was not
-                                // cancelled and queued entries are still unanswered. Otherwise the queue is
-                                // dropped and the wait window closes. This is also the path for
+                                // cancelled and queued entries are still unanswered. Otherwise the
+                                // queue is dropped and the wait window closes. This is also the path for
                                 // single deletes and deletions of 10 or fewer, whose queue was
                                 // already emptied when they were sent.
                                 if (!ProgressWindow.GetCancelValue() && msgsForDelete.SmsList.Count > delIndex + messagesfordelete.SmsList.Count)
