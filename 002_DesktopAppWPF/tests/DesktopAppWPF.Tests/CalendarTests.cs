@@ -31,15 +31,24 @@ namespace DesktopAppWPF.Tests
                 Utils.bIsUsb = false;
                 TcpSendThread.OnCommandSuccess += OnSuccess;
                 agent = new PhoneAgent("127.0.0.2", DeviceAdbPortMgr.AGENT_SEND_PORT);
-                TcpSendThread.Connect("127.0.0.2");
-                agent.Accept();
-                Assert.Equal(DeviceCmd.Connecting, agent.ReadCommand().Cmd);
-                agent.SendCommand(new CommonContract { Cmd = DeviceCmd.AcceptConnect });
-                for (int i = 0; i < 100 && !TcpSendThread.IsConnected(); i++)
+                try
                 {
-                    Thread.Sleep(50);
+                    TcpSendThread.Connect("127.0.0.2");
+                    agent.Accept();
+                    Assert.Equal(DeviceCmd.Connecting, agent.ReadCommand().Cmd);
+                    agent.SendCommand(new CommonContract { Cmd = DeviceCmd.AcceptConnect });
+                    for (int i = 0; i < 100 && !TcpSendThread.IsConnected(); i++)
+                    {
+                        Thread.Sleep(50);
+                    }
+                    Assert.True(TcpSendThread.IsConnected());
                 }
-                Assert.True(TcpSendThread.IsConnected());
+                catch
+                {
+                    // A phone left listening would take the next test's connection.
+                    Dispose();
+                    throw;
+                }
             }
 
             private void OnSuccess(CommandProcessArgs args)
