@@ -206,7 +206,6 @@ namespace DesktopAppWPF
 
             // The device state every page reads.
             Utils.DeviceSerial = dev.mSerial;
-            TcpSendThread.CurrentDeviceSerial = dev.mSerial;
             Utils.DeviceName = dev.mName;
             Utils.bIsUsb = dev.mIsUsb;
             // DeviceMan finds the phone's storages in Explorer by the serial in its device path.

@@ -239,7 +239,7 @@ namespace DesktopAppWPF.Pages
                                         {
                                             // In USB mode both FTP ports are forwarded through
                                             // adb, using the same number on each side.
-                                            Device d = AdbMonitor.GetInstance().GetDevice(TcpSendThread.CurrentDeviceSerial);
+                                            Device d = AdbMonitor.GetInstance().GetDevice(Utils.DeviceSerial);
                                             if (d != null)
                                             {
                                                 d.CreateForward(info.CmdPort, info.CmdPort);
