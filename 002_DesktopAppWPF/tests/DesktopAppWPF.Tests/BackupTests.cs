@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SQLite;
 using System.IO;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
@@ -12,7 +11,6 @@ using DesktopAppWPF.CmdProcessor;
 using DesktopAppWPF.Common;
 using DesktopAppWPF.Common.Contracts;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace DesktopAppWPF.Tests
 {
@@ -28,50 +26,24 @@ namespace DesktopAppWPF.Tests
     /// </summary>
     public class BackupTests : IDisposable
     {
-        private readonly ITestOutputHelper mOut;
-        private readonly PhoneAgent mPhone;
-        private readonly TcpClient mApp = new TcpClient();
-        private readonly BlockingCollection<CommandProcessArgs> mSuccess = new BlockingCollection<CommandProcessArgs>();
-        private readonly BlockingCollection<CommandProcessArgs> mFail = new BlockingCollection<CommandProcessArgs>();
+        private readonly PhoneAgent mPhone = PhoneAgent.Connect();
         private readonly BlockingCollection<TransferEventArgs> mDone = new BlockingCollection<TransferEventArgs>();
         private string mSdDb;
 
-        public BackupTests(ITestOutputHelper output)
+        public BackupTests()
         {
-            mOut = output;
-            mPhone = new PhoneAgent("127.0.0.2", DeviceAdbPortMgr.AGENT_SEND_PORT);
-            try
-            {
-                mApp.Connect("127.0.0.2", DeviceAdbPortMgr.AGENT_SEND_PORT);
-                mPhone.Accept();
-            }
-            catch
-            {
-                Dispose();
-                throw;
-            }
-            TcpSendThread.SetConnect(true);
-            AppStream = mApp.GetStream();
-            TcpSendThread.OnCommandSuccess += mSuccess.Add;
-            TcpSendThread.OnCommandFail += mFail.Add;
             TcpSendThread.OnTransferEvent += OnTransfer;
         }
 
         public void Dispose()
         {
-            TcpSendThread.OnCommandSuccess -= mSuccess.Add;
-            TcpSendThread.OnCommandFail -= mFail.Add;
             TcpSendThread.OnTransferEvent -= OnTransfer;
-            TcpSendThread.SetConnect(false);
-            AppStream = null;
-            mApp.Close();
             mPhone.Dispose();
         }
 
         [Fact]
         public void Backup_WritesDatabaseRowsAndDataFilesFromWhatThePhoneStreams()
         {
-            if (!SqliteLoads()) return;
             byte[] contacts = Bytes(10000, 7);
             byte[] photo = Bytes(20000, 3);
             OneKeyCmdProcessor okp = StartBackup(new[] { "a.jpg" });
@@ -79,12 +51,12 @@ namespace DesktopAppWPF.Tests
             Assert.Equal(CommandParams.Export, mPhone.ReadCommand().CmdParam);
             mPhone.SendCommand(Reply(CommandParams.Export, "acc@x/com.google;", "CONTACT"));
             mPhone.SendFile(contacts);
-            ReceiveNext();
+            mPhone.Receive();
             CalendarEventDataStepByStep cal = new CalendarEventDataStepByStep { singleUserList = new List<CalendarSingleUserItem> { new CalendarSingleUserItem { name = "Personal" }, new CalendarSingleUserItem { name = "Work" } } };
             mPhone.SendCommand(Reply(CommandParams.Export, JsonUtils.GetJson(cal), "CALENDAR"));
-            ReceiveNext();
+            mPhone.Receive();
             mPhone.SendCommand(Reply(CommandParams.Export, null, "DONE"));
-            ReceiveNext();
+            mPhone.Receive();
 
             // With the items done, the PC asks for the files the phone listed, one at a time.
             CommonContract get = mPhone.ReadCommand();
@@ -94,7 +66,7 @@ namespace DesktopAppWPF.Tests
             Assert.Equal("a.jpg", bfc.BackupFiles[0].FileName);
             mPhone.SendCommand(Reply(CommandParams.Get, get.Data, null));
             Task phone = Task.Run(() => mPhone.SendFileReadingFlags(photo, flag => Assert.Equal(PhoneAgent.FlagGoOn, flag)));
-            ReceiveNext();
+            mPhone.Receive();
             phone.Wait();
 
             SQLiteDBHelper config = new SQLiteDBHelper(ConfigDb);
@@ -115,11 +87,10 @@ namespace DesktopAppWPF.Tests
         [Fact]
         public void Cancel_StopsTheFileTransferAndTheBackup()
         {
-            if (!SqliteLoads()) return;
             OneKeyCmdProcessor okp = StartBackup(new[] { "a.jpg", "b.jpg" });
             mPhone.ReadCommand();
             mPhone.SendCommand(Reply(CommandParams.Export, null, "DONE"));
-            ReceiveNext();
+            mPhone.Receive();
             CommonContract get = mPhone.ReadCommand();
             mPhone.SendCommand(Reply(CommandParams.Get, get.Data, null));
             List<byte> flags = new List<byte>();
@@ -129,7 +100,7 @@ namespace DesktopAppWPF.Tests
                 // The user cancels from the progress window after the first frame.
                 if (flags.Count == 1) TcpSendThread.SendCancelCmdToDevice();
             }));
-            ReceiveNext();
+            mPhone.Receive();
             phone.Wait();
 
             Assert.Equal(new byte[] { PhoneAgent.FlagGoOn, PhoneAgent.FlagCancel }, flags.ToArray());
@@ -141,7 +112,6 @@ namespace DesktopAppWPF.Tests
         [Fact]
         public void Restore_TakesOnlyFullBackupsAndSendsTheFilesThePhoneLacks()
         {
-            if (!SqliteLoads()) return;
             string folder = NewFolder();
             byte[] a = Bytes(100, 5), b = Bytes(12000, 9);
             string fa = DataFile(folder, "/sdcard/DCIM/a.jpg", a), fb = DataFile(folder, "/sdcard/DCIM/b.jpg", b);
@@ -162,12 +132,12 @@ namespace DesktopAppWPF.Tests
 
             // A backup that never finished is refused.
             Prepare(okp, config, new RestoreItem { Num = "2" }, phoneDb);
-            Assert.Equal(CommandParams.RestorePrepare, Next(mFail).Cmd.CmdParam);
-            Next(mDone);
+            Assert.Equal(CommandParams.RestorePrepare, PhoneAgent.Next(mPhone.Failures).Cmd.CmdParam);
+            PhoneAgent.Next(mDone);
 
             RestoreItem item = new RestoreItem { Num = "1" };
             Prepare(okp, config, item, phoneDb);
-            Next(mDone);
+            PhoneAgent.Next(mDone);
             // The Home page follows RestorePrepare with Import, which runs on the PC.
             TcpSendThread.SendCommand(new CommonContract { Cmd = DeviceCmd.OneKey, CmdParam = CommandParams.Import }, false, null, item, false);
             CommonContract add = mPhone.ReadCommand();
@@ -176,17 +146,12 @@ namespace DesktopAppWPF.Tests
             bool canceled;
             Assert.Equal(b, mPhone.ReadFile(out canceled));
             mPhone.SendCommand(Reply(CommandParams.Add, null, null));
-            ReceiveNext();
+            mPhone.Receive();
 
-            Assert.Equal(CommandParams.Import, Next(mSuccess).Cmd.CmdParam);
+            Assert.Equal(CommandParams.Import, PhoneAgent.Next(mPhone.Successes).Cmd.CmdParam);
         }
 
         #region helpers
-        private NetworkStream AppStream
-        {
-            set { typeof(TcpSendThread).GetField("mStream", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, value); }
-        }
-
         private string ConfigDb
         {
             get { return Path.Combine(Utils.BackupPath, "config.db"); }
@@ -200,41 +165,6 @@ namespace DesktopAppWPF.Tests
             }
         }
 
-        private bool SqliteLoads()
-        {
-            try
-            {
-                using (SQLiteConnection c = new SQLiteConnection("Data Source=:memory:"))
-                {
-                    c.Open();
-                }
-                return true;
-            }
-            catch (Exception e)
-            {
-                mOut.WriteLine("Not run: System.Data.SQLite's native library doesn't load on this machine (" + e.GetType().Name + ").");
-                return false;
-            }
-        }
-
-        /// <summary>
-        /// Reads the phone's next frame and hands it to its processor, as the receive thread does.
-        /// </summary>
-        private void ReceiveNext()
-        {
-            NetworkStream s = mApp.GetStream();
-            int length = Utils.ReadLength(s);
-            CommonContract cc = JsonUtils.ParseFromJson<CommonContract>(Encoding.UTF8.GetString(Utils.ReadBytes(s, length)));
-            TcpSendThread.GetProcessor(cc).DoReceive();
-        }
-
-        private static T Next<T>(BlockingCollection<T> events)
-        {
-            T args;
-            Assert.True(events.TryTake(out args, 10000), "no event");
-            return args;
-        }
-
         /// <summary>
         /// RestorePrepare and the phone's answer with its file list.
         /// </summary>
@@ -245,7 +175,7 @@ namespace DesktopAppWPF.Tests
             Assert.Equal(CommandParams.RestorePrepare, mPhone.ReadCommand().CmdParam);
             mPhone.SendCommand(Reply(CommandParams.RestorePrepare, null, null));
             mPhone.SendFile(phoneDb);
-            ReceiveNext();
+            mPhone.Receive();
         }
 
         private static string NewFolder()

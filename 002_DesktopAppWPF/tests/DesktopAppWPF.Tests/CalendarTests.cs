@@ -1,8 +1,6 @@
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
 using DesktopAppWPF.Common;
 using DesktopAppWPF.Common.Contracts;
 using DesktopAppWPF.Model;
@@ -15,90 +13,19 @@ namespace DesktopAppWPF.Tests
     public class CalendarTests
     {
         /// <summary>
-        /// The phone played on loopback (Wi-Fi path), connected and accepted. Its replies go to
-        /// the processor the receive thread hands them to (TcpSendThread.GetProcessor, then
-        /// DoReceive): the receive thread itself can't run them under Mono, as it reads Constant,
-        /// whose start-up asks the WPF Application for the program's folder. The success events of
-        /// calendar commands are collected until it is disposed.
+        /// The phone answers the request with success and data as JSON; the app receives it.
         /// </summary>
-        private sealed class CalendarPhone : IDisposable
+        private static void Reply<T>(PhoneAgent phone, CommonContract request, T data) where T : class
         {
-            private readonly PhoneAgent agent;
-            private readonly BlockingCollection<CommandProcessArgs> successes = new BlockingCollection<CommandProcessArgs>();
-
-            public CalendarPhone()
+            phone.SendCommand(new CommonContract
             {
-                Utils.bIsUsb = false;
-                TcpSendThread.OnCommandSuccess += OnSuccess;
-                agent = new PhoneAgent("127.0.0.2", DeviceAdbPortMgr.AGENT_SEND_PORT);
-                try
-                {
-                    TcpSendThread.Connect("127.0.0.2");
-                    agent.Accept();
-                    Assert.Equal(DeviceCmd.Connecting, agent.ReadCommand().Cmd);
-                    agent.SendCommand(new CommonContract { Cmd = DeviceCmd.AcceptConnect });
-                    for (int i = 0; i < 100 && !TcpSendThread.IsConnected(); i++)
-                    {
-                        Thread.Sleep(50);
-                    }
-                    Assert.True(TcpSendThread.IsConnected());
-                }
-                catch
-                {
-                    // A phone left listening would take the next test's connection.
-                    Dispose();
-                    throw;
-                }
-            }
-
-            private void OnSuccess(CommandProcessArgs args)
-            {
-                if (args.Cmd.Cmd == DeviceCmd.Calendar)
-                {
-                    successes.Add(args);
-                }
-            }
-
-            /// <summary>
-            /// The next calendar command; the app's System Get after the accept is passed over.
-            /// </summary>
-            public CommonContract Receive()
-            {
-                CommonContract cc = agent.ReadCommand();
-                return cc.Cmd == DeviceCmd.Calendar ? cc : Receive();
-            }
-
-            /// <summary>
-            /// Answers the request with success and data as JSON.
-            /// </summary>
-            public void Reply<T>(CommonContract request, T data) where T : class
-            {
-                CommonContract reply = new CommonContract
-                {
-                    Cmd = request.Cmd,
-                    CmdParam = request.CmdParam,
-                    CmdStatus = CommandStatus.Success,
-                    GUID = request.GUID,
-                    Data = data == null ? null : JsonUtils.GetJson(data)
-                };
-                TcpSendThread.GetProcessor(reply).DoReceive();
-            }
-
-            public CommandProcessArgs NextSuccess()
-            {
-                CommandProcessArgs args;
-                Assert.True(successes.TryTake(out args, 10000), "no success event");
-                return args;
-            }
-
-            public void Dispose()
-            {
-                TcpSendThread.OnCommandSuccess -= OnSuccess;
-                TcpSendThread.Stop();
-                agent.Dispose();
-                // Lets the app's receive thread see the stop and end before the next test connects.
-                Thread.Sleep(300);
-            }
+                Cmd = request.Cmd,
+                CmdParam = request.CmdParam,
+                CmdStatus = CommandStatus.Success,
+                GUID = request.GUID,
+                Data = data == null ? null : JsonUtils.GetJson(data)
+            });
+            phone.Receive();
         }
 
         private static CalendarEventDataStepByStep Chunk(params CalendarItem[] events)
@@ -117,17 +44,17 @@ namespace DesktopAppWPF.Tests
         [Fact]
         public void GetListsCalendarsAndEventsInChunks()
         {
-            using (CalendarPhone phone = new CalendarPhone())
+            using (PhoneAgent phone = PhoneAgent.Connect())
             {
                 TcpSendThread.SendCommand(new CommonContract { Cmd = DeviceCmd.Calendar, CmdParam = CommandParams.Get });
 
-                CommonContract request = phone.Receive();
+                CommonContract request = phone.ReadCommand();
                 Assert.Equal(CommandParams.Get, request.CmdParam);
-                phone.Reply(request, Chunk(new CalendarItem { _id = 7, calendar_id = "3", title = "Dentist", dtstartStr = "2030/01/02 10:00", dtendStr = "2030/01/02 11:00" }));
-                phone.Reply(request, Chunk());
+                Reply(phone, request, Chunk(new CalendarItem { _id = 7, calendar_id = "3", title = "Dentist", dtstartStr = "2030/01/02 10:00", dtendStr = "2030/01/02 11:00" }));
+                Reply(phone, request, Chunk());
 
                 // Each chunk is handed on by its own event, and they may arrive in either order.
-                List<CalendarEventDataStepByStep> chunks = new[] { phone.NextSuccess(), phone.NextSuccess() }.Select(a => (CalendarEventDataStepByStep)a.Obj).ToList();
+                List<CalendarEventDataStepByStep> chunks = new[] { PhoneAgent.Next(phone.Successes), PhoneAgent.Next(phone.Successes) }.Select(a => (CalendarEventDataStepByStep)a.Obj).ToList();
                 Assert.All(chunks, c => Assert.Equal("Phone", c.singleUserList.Single().name));
                 Assert.Equal("Dentist", chunks.SelectMany(c => c.eventItemsList).Single().title);
             }
@@ -162,19 +89,19 @@ namespace DesktopAppWPF.Tests
         [Fact]
         public void DeleteSendsTheCalendarAndTheEventIds()
         {
-            using (CalendarPhone phone = new CalendarPhone())
+            using (PhoneAgent phone = PhoneAgent.Connect())
             {
                 TcpSendThread.SendCommand(new CommonContract { Cmd = DeviceCmd.Calendar, CmdParam = CommandParams.Delete }, false, null,
                     new CalendarDeleteContract { _id = "3", idList = new List<string>(), idListStr = "12,15" });
 
-                CommonContract request = phone.Receive();
+                CommonContract request = phone.ReadCommand();
                 CalendarDeleteContract sent = JsonUtils.ParseFromJson<CalendarDeleteContract>(request.Data);
                 Assert.Equal("3", sent._id);
                 Assert.Equal("12,15", sent.idListStr);
                 Assert.False(sent.isAll);
-                phone.Reply<object>(request, null);
+                Reply<object>(phone, request, null);
 
-                Assert.Equal(CommandParams.Delete, phone.NextSuccess().Cmd.CmdParam);
+                Assert.Equal(CommandParams.Delete, PhoneAgent.Next(phone.Successes).Cmd.CmdParam);
             }
         }
 
@@ -185,16 +112,16 @@ namespace DesktopAppWPF.Tests
         [Fact]
         public void RemoveDuplicateSendsTheCalendarAndGetsTheEventsLeft()
         {
-            using (CalendarPhone phone = new CalendarPhone())
+            using (PhoneAgent phone = PhoneAgent.Connect())
             {
                 TcpSendThread.SendCommand(new CommonContract { Cmd = DeviceCmd.Calendar, CmdParam = CommandParams.RemoveDuplicate }, false, null,
                     new CalendarRemoveDuplicateContract { calId = "3" });
 
-                CommonContract request = phone.Receive();
+                CommonContract request = phone.ReadCommand();
                 Assert.Equal("3", JsonUtils.ParseFromJson<CalendarRemoveDuplicateContract>(request.Data).calId);
-                phone.Reply(request, Chunk(new CalendarItem { _id = 8, calendar_id = "3", title = "Once" }));
+                Reply(phone, request, Chunk(new CalendarItem { _id = 8, calendar_id = "3", title = "Once" }));
 
-                CommandProcessArgs args = phone.NextSuccess();
+                CommandProcessArgs args = PhoneAgent.Next(phone.Successes);
                 Assert.Equal(CommandParams.RemoveDuplicate, args.Cmd.CmdParam);
                 Assert.Equal("Once", ((CalendarEventDataStepByStep)args.Obj).eventItemsList.Single().title);
             }
@@ -265,18 +192,18 @@ namespace DesktopAppWPF.Tests
                 duration = "P1800S"
             };
 
-            using (CalendarPhone phone = new CalendarPhone())
+            using (PhoneAgent phone = PhoneAgent.Connect())
             {
                 // The second export finds both events in Outlook already and adds nothing.
                 for (int i = 0; i < 2; i++)
                 {
                     TcpSendThread.SendCommand(new CommonContract { Cmd = DeviceCmd.Calendar, CmdParam = CommandParams.Export }, false, null,
                         new List<CalendarBindItem> { weekly, monthly });
-                    Assert.Equal(CommandParams.Export, phone.NextSuccess().Cmd.CmdParam);
+                    Assert.Equal(CommandParams.Export, PhoneAgent.Next(phone.Successes).Cmd.CmdParam);
                 }
                 // Nothing went to the phone: the next thing it reads is a later command.
                 TcpSendThread.SendCommand(new CommonContract { Cmd = DeviceCmd.Calendar, CmdParam = CommandParams.Get });
-                Assert.Equal(CommandParams.Get, phone.Receive().CmdParam);
+                Assert.Equal(CommandParams.Get, phone.ReadCommand().CmdParam);
             }
 
             List<CalendarItem> read = new OutlookUtil().ExportCalendar().Where(c => c.title.StartsWith(title)).ToList();

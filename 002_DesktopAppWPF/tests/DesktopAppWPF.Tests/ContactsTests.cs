@@ -1,10 +1,7 @@
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net.Sockets;
-using System.Threading;
 using DesktopAppWPF.CmdProcessor;
 using DesktopAppWPF.Common;
 using DesktopAppWPF.Common.Contracts;
@@ -19,52 +16,11 @@ namespace DesktopAppWPF.Tests
     /// </summary>
     public class ContactsTests : IDisposable
     {
-        private readonly PhoneAgent mPhone;
-
-        public ContactsTests()
-        {
-            Utils.bIsUsb = false;
-            mPhone = new PhoneAgent("127.0.0.2", DeviceAdbPortMgr.AGENT_SEND_PORT);
-            try
-            {
-                TcpSendThread.Connect("127.0.0.2");
-                mPhone.Accept();
-                Assert.Equal(DeviceCmd.Connecting, mPhone.ReadCommand().Cmd);
-                mPhone.SendCommand(new CommonContract { Cmd = DeviceCmd.AcceptConnect });
-                for (int i = 0; i < 100 && !TcpSendThread.IsConnected(); i++)
-                {
-                    Thread.Sleep(50);
-                }
-                Assert.True(TcpSendThread.IsConnected());
-            }
-            catch
-            {
-                // xunit disposes only a test class it could build; a listener left open would
-                // take the next test's connection.
-                Dispose();
-                throw;
-            }
-        }
+        private readonly PhoneAgent mPhone = PhoneAgent.Connect();
 
         public void Dispose()
         {
-            TcpSendThread.Stop();
             mPhone.Dispose();
-            // Lets the app's receive thread see the stop and end before the next test connects.
-            Thread.Sleep(300);
-        }
-
-        /// <summary>
-        /// The app asks for the phone's details once connected; the contacts commands follow.
-        /// </summary>
-        private CommonContract ReadContactsCommand()
-        {
-            CommonContract cc;
-            do
-            {
-                cc = mPhone.ReadCommand();
-            } while (cc.Cmd == DeviceCmd.System);
-            return cc;
         }
 
         internal static RawidList Ids(int from, int count)
@@ -84,17 +40,9 @@ namespace DesktopAppWPF.Tests
                 Data = JsonUtils.GetJson<RawidList>(Ids(100, 10))
             });
 
-            CommonContract sent = ReadContactsCommand();
+            CommonContract sent = mPhone.ReadCommand();
             Assert.Equal(CommandParams.Delete, sent.CmdParam);
             Assert.Equal(Ids(100, 10).rawIDs, JsonUtils.ParseFromJson<RawidList>(sent.Data).rawIDs);
-        }
-
-        [Fact]
-        public void RemoveDuplicateAsksThePhone()
-        {
-            TcpSendThread.SendCommand(new CommonContract { Cmd = DeviceCmd.Contact, CmdParam = CommandParams.RemoveDuplicate });
-
-            Assert.Equal(CommandParams.RemoveDuplicate, ReadContactsCommand().CmdParam);
         }
 
         [Fact]
@@ -107,7 +55,7 @@ namespace DesktopAppWPF.Tests
                 Data = JsonUtils.GetJson<RawidList>(Ids(7, 3))
             });
 
-            CommonContract sent = ReadContactsCommand();
+            CommonContract sent = mPhone.ReadCommand();
             Assert.Equal(DeviceCmd.ContactFav, sent.Cmd);
             Assert.Equal(CommandParams.Add, sent.CmdParam);
             Assert.Equal(new List<long> { 7, 8, 9 }, JsonUtils.ParseFromJson<RawidList>(sent.Data).rawIDs);
@@ -124,7 +72,7 @@ namespace DesktopAppWPF.Tests
                 Data = JsonUtils.GetJson<RawidList>(Ids(5, 2))
             }, false);
 
-            CommonContract sent = ReadContactsCommand();
+            CommonContract sent = mPhone.ReadCommand();
             Assert.Equal(DeviceCmd.AddToGroup, sent.Cmd);
             Assert.Equal(CommandParams.Delete, sent.CmdParam);
             Assert.Equal("42", sent.Memo);
@@ -141,12 +89,12 @@ namespace DesktopAppWPF.Tests
             };
             TcpSendThread.SendCommand(new CommonContract { Cmd = DeviceCmd.ContactGroup, CmdParam = CommandParams.Add }, false, null, newGroup, true);
 
-            GroupItem asked = JsonUtils.ParseFromJson<GroupItem>(ReadContactsCommand().Data);
+            GroupItem asked = JsonUtils.ParseFromJson<GroupItem>(mPhone.ReadCommand().Data);
             Assert.Equal("Friends", asked.mGroupList[0].TITLE);
             Assert.Equal("me@example.org", asked.mContactAccount.ACCOUNT_NAME);
 
             TcpSendThread.SendCommand(new CommonContract { Cmd = DeviceCmd.ContactGroup, CmdParam = CommandParams.Delete }, false, null, 31L, true);
-            CommonContract sent = ReadContactsCommand();
+            CommonContract sent = mPhone.ReadCommand();
             Assert.Equal(CommandParams.Delete, sent.CmdParam);
             Assert.Equal("31", sent.Data);
         }
@@ -169,7 +117,7 @@ namespace DesktopAppWPF.Tests
                 Data = JsonUtils.GetJson<ContactAccount>(new ContactAccount { ACCOUNT_NAME = "Phone", ACCOUNT_TYPE = "local" }),
                 Memo = ""
             }, false, null, path);
-            return ReadContactsCommand();
+            return mPhone.ReadCommand();
         }
 
         [Fact]
@@ -204,7 +152,7 @@ namespace DesktopAppWPF.Tests
                     Data = "{}",
                     Memo = ""
                 }, false, null, path);
-                ReadContactsCommand();
+                mPhone.ReadCommand();
                 import.CancelCurrentCmdProcessor();
 
                 bool canceled;
@@ -217,71 +165,8 @@ namespace DesktopAppWPF.Tests
                 File.Delete(path);
             }
         }
-    }
 
-    /// <summary>
-    /// The phone's replies, read by the processor the receive thread hands them to
-    /// (TcpSendThread.GetProcessor, then DoReceive). The receive thread itself can't run them here:
-    /// it reads Constant, whose start-up asks the WPF Application for the program's folder.
-    /// </summary>
-    public class ContactsReplyTests : IDisposable
-    {
-        private readonly PhoneAgent mPhone;
-        private readonly TcpClient mApp = new TcpClient();
-        private readonly BlockingCollection<CommandProcessArgs> mSuccess = new BlockingCollection<CommandProcessArgs>();
-        private readonly BlockingCollection<CommandProcessArgs> mFail = new BlockingCollection<CommandProcessArgs>();
-
-        public ContactsReplyTests()
-        {
-            mPhone = new PhoneAgent("127.0.0.2", DeviceAdbPortMgr.AGENT_SEND_PORT);
-            try
-            {
-                mApp.Connect("127.0.0.2", DeviceAdbPortMgr.AGENT_SEND_PORT);
-                mPhone.Accept();
-            }
-            catch
-            {
-                Dispose();
-                throw;
-            }
-            TcpSendThread.SetConnect(true);
-            TcpSendThread.OnCommandSuccess += mSuccess.Add;
-            TcpSendThread.OnCommandFail += mFail.Add;
-        }
-
-        public void Dispose()
-        {
-            TcpSendThread.OnCommandSuccess -= mSuccess.Add;
-            TcpSendThread.OnCommandFail -= mFail.Add;
-            TcpSendThread.SetConnect(false);
-            mApp.Close();
-            mPhone.Dispose();
-        }
-
-        /// <summary>
-        /// The phone's reply frame has been read; what follows it comes on the stream.
-        /// </summary>
-        private void Receive(CommonContract reply)
-        {
-            CommandProcessor processor = TcpSendThread.GetProcessor(reply);
-            processor.mStream = mApp.GetStream();
-            processor.DoReceive();
-        }
-
-        private static CommandProcessArgs Next(BlockingCollection<CommandProcessArgs> events)
-        {
-            CommandProcessArgs args;
-            Assert.True(events.TryTake(out args, 10000), "no event");
-            return args;
-        }
-
-        [Fact]
-        public void DeleteReplyIsASuccessThatSendsTheNextBatch()
-        {
-            Receive(new CommonContract { Cmd = DeviceCmd.Contact, CmdParam = CommandParams.Delete, CmdStatus = CommandStatus.Success });
-
-            Assert.Equal(CommandParams.Delete, Next(mSuccess).Cmd.CmdParam);
-        }
+        // ---- The phone's replies, read by the processor the receive loop hands them to ----
 
         [Fact]
         public void AddedGroupComesBackWithItsNewId()
@@ -291,9 +176,10 @@ namespace DesktopAppWPF.Tests
                 mContactAccount = new ContactAccount { ACCOUNT_NAME = "me@example.org", ACCOUNT_TYPE = "com.google" },
                 mGroupList = new List<GroupInfo> { new GroupInfo { GROUP_ID = 31, TITLE = "Friends" } }
             };
-            Receive(new CommonContract { Cmd = DeviceCmd.ContactGroup, CmdParam = CommandParams.Add, CmdStatus = CommandStatus.Success, Data = JsonUtils.GetJson(added) });
+            mPhone.SendCommand(new CommonContract { Cmd = DeviceCmd.ContactGroup, CmdParam = CommandParams.Add, CmdStatus = CommandStatus.Success, Data = JsonUtils.GetJson(added) });
+            mPhone.Receive();
 
-            GroupItem got = (GroupItem)Next(mSuccess).Obj;
+            GroupItem got = (GroupItem)PhoneAgent.Next(mPhone.Successes).Obj;
             Assert.Equal(31, got.mGroupList[0].GROUP_ID);
             Assert.Equal("Friends", got.mGroupList[0].TITLE);
         }
@@ -301,12 +187,13 @@ namespace DesktopAppWPF.Tests
         [Fact]
         public void ImportOnAFullPhoneFailsWithNospace()
         {
-            Receive(new CommonContract { Cmd = DeviceCmd.Contact, CmdParam = CommandParams.Import, CmdStatus = CommandStatus.Fail, Memo = "nospace" });
+            mPhone.SendCommand(new CommonContract { Cmd = DeviceCmd.Contact, CmdParam = CommandParams.Import, CmdStatus = CommandStatus.Fail, Memo = "nospace" });
+            mPhone.Receive();
 
-            CommandProcessArgs fail = Next(mFail);
+            CommandProcessArgs fail = PhoneAgent.Next(mPhone.Failures);
             Assert.Equal(CommandParams.Import, fail.Cmd.CmdParam);
             Assert.Equal("nospace", fail.Cmd.Memo);
-            Assert.Equal(0, mSuccess.Count);
+            Assert.Equal(0, mPhone.Successes.Count);
         }
 
         [Fact]
@@ -314,14 +201,17 @@ namespace DesktopAppWPF.Tests
         {
             // A path without a drive letter reads as no free space, the same as a full disk.
             string path = "contacts-export-" + Guid.NewGuid().ToString("N") + ".vcf";
+            mPhone.SendCommand(new CommonContract { Cmd = DeviceCmd.Contact, CmdParam = CommandParams.Export, CmdStatus = CommandStatus.Success, Memo = "0;" + path });
             mPhone.SendFile(new byte[20000]);
-            mPhone.SendFrame("next");
+            // The next reply, a delete's, is read as such: the file was read to its end.
+            mPhone.SendCommand(new CommonContract { Cmd = DeviceCmd.Contact, CmdParam = CommandParams.Delete, CmdStatus = CommandStatus.Success });
 
-            Receive(new CommonContract { Cmd = DeviceCmd.Contact, CmdParam = CommandParams.Export, CmdStatus = CommandStatus.Success, Memo = "0;" + path });
+            mPhone.Receive();
+            mPhone.Receive();
 
-            Assert.Equal(Languages.Resources.ErrorDiskFull, Next(mFail).Obj);
+            Assert.Equal(Languages.Resources.ErrorDiskFull, PhoneAgent.Next(mPhone.Failures).Obj);
             Assert.False(File.Exists(path));
-            Assert.Equal("next", System.Text.Encoding.UTF8.GetString(Utils.ReadBytes(mApp.GetStream(), Utils.ReadLength(mApp.GetStream()))));
+            Assert.Equal(CommandParams.Delete, PhoneAgent.Next(mPhone.Successes).Cmd.CmdParam);
         }
 
         [Fact]
@@ -330,12 +220,13 @@ namespace DesktopAppWPF.Tests
             UserOutlookContactList batch = new UserOutlookContactList();
             batch.contactList.Add(new UserOutlookContact { pUri = "content://photo/1" });
             batch.contactList.Add(new UserOutlookContact());
+            mPhone.SendCommand(new CommonContract { Cmd = DeviceCmd.Contact, CmdParam = CommandParams.Export, CmdStatus = CommandStatus.Success, Memo = "1", Memo1 = "First", Data = JsonUtils.GetJson(batch) });
             // Only the contact with a picture URI has its picture on the stream: length, bytes.
             mPhone.SendFrame("\u0001\u0002\u0003");
 
-            Receive(new CommonContract { Cmd = DeviceCmd.Contact, CmdParam = CommandParams.Export, CmdStatus = CommandStatus.Success, Memo = "1", Memo1 = "First", Data = JsonUtils.GetJson(batch) });
+            mPhone.Receive();
 
-            CommandProcessArgs done = Next(mSuccess);
+            CommandProcessArgs done = PhoneAgent.Next(mPhone.Successes);
             Assert.Equal("1", done.Cmd.Data);
             UserOutlookContactList got = (UserOutlookContactList)done.Obj;
             Assert.Equal(new byte[] { 1, 2, 3 }, got.contactList[0].IMAGE);

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Concurrent;
-using System.Threading;
 using DesktopAppWPF.Common;
 using DesktopAppWPF.Common.Contracts;
 using Xunit;
@@ -16,35 +15,18 @@ namespace DesktopAppWPF.Tests
     /// </summary>
     public class MediaTests : IDisposable
     {
-        private const string PhoneIp = "127.0.0.2";
-        private readonly PhoneAgent mPhone;
+        private readonly PhoneAgent mPhone = PhoneAgent.Connect();
         private readonly BlockingCollection<TransferEventArgs> mTransfers = new BlockingCollection<TransferEventArgs>();
 
         public MediaTests()
         {
-            Utils.bIsUsb = false;
-            mPhone = new PhoneAgent(PhoneIp, DeviceAdbPortMgr.AGENT_SEND_PORT);
-            TcpSendThread.Connect(PhoneIp);
-            mPhone.Accept();
-            Assert.Equal(DeviceCmd.Connecting, mPhone.ReadCommand().Cmd);
-            mPhone.SendCommand(new CommonContract { Cmd = DeviceCmd.AcceptConnect });
-            // The app asks for the phone's details once it is accepted.
-            Assert.Equal(DeviceCmd.System, mPhone.ReadCommand().Cmd);
-            TcpSendThread.OnTransferEvent += OnTransfer;
+            TcpSendThread.OnTransferEvent += mTransfers.Add;
         }
 
         public void Dispose()
         {
-            TcpSendThread.OnTransferEvent -= OnTransfer;
-            TcpSendThread.Stop();
+            TcpSendThread.OnTransferEvent -= mTransfers.Add;
             mPhone.Dispose();
-            // Lets the app's receive thread see the stop and end before the next test connects.
-            Thread.Sleep(300);
-        }
-
-        private void OnTransfer(TransferEventArgs args)
-        {
-            mTransfers.Add(args);
         }
 
         /// <summary>
@@ -63,12 +45,7 @@ namespace DesktopAppWPF.Tests
             Assert.Equal(cmd, sent.Cmd);
             Assert.Equal(CommandParams.Delete, sent.CmdParam);
             Assert.Equal(list, sent.Data);
-            // Events of the connection (ConnectDone, the details request) may come first.
-            TransferEventArgs done;
-            do
-            {
-                Assert.True(mTransfers.TryTake(out done, 10000), "no transfer event for " + cmd);
-            } while (done.RefCmd == null || done.RefCmd.Cmd == DeviceCmd.System);
+            TransferEventArgs done = PhoneAgent.Next(mTransfers);
             Assert.Equal(TransferEventArgs.TransferEventType.SendCmdDone, done.EventType);
             Assert.Equal(cmd, done.RefCmd.Cmd);
             Assert.Equal(CommandParams.Delete, done.RefCmd.CmdParam);

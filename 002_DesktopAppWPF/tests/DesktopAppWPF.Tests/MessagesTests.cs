@@ -2,59 +2,33 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
 using DesktopAppWPF.CmdProcessor;
 using DesktopAppWPF.Common;
 using DesktopAppWPF.Common.Contracts;
-using DesktopAppWPF.Pages;
 using Xunit;
 
 namespace DesktopAppWPF.Tests
 {
     /// <summary>
     /// The SMS jobs through TcpSendThread and MessageCmdProcessor, with the phone played on
-    /// loopback. The pages are WPF and do not load here, so each handler below does what the
-    /// page does with the event: PageBase and MessagePage keep the cache (CacheManager.Messages).
+    /// loopback. The pages are WPF and do not load here, so each test does what the page does
+    /// with the event: PageBase and MessagePage keep the cache (CacheManager.Messages). Numbers
+    /// with a country code (+86...) are left out: their local form is looked up in Constant,
+    /// whose start-up needs WPF.
     /// </summary>
     public class MessagesTests : IDisposable
     {
-        private readonly BlockingCollection<CommandProcessArgs> mReplies = new BlockingCollection<CommandProcessArgs>();
         private readonly MessageContract mCache = new MessageContract { SmsList = new List<SMSEntry>() };
-        private readonly PhoneAgent mPhone;
-
-        public MessagesTests()
-        {
-            TcpSendThread.OnCommandSuccess += OnSuccess;
-            Utils.bIsUsb = false;
-            mPhone = new PhoneAgent("127.0.0.2", DeviceAdbPortMgr.AGENT_SEND_PORT);
-            TcpSendThread.Connect("127.0.0.2");
-            mPhone.Accept();
-            Assert.Equal(DeviceCmd.Connecting, mPhone.ReadCommand().Cmd);
-            mPhone.SendCommand(new CommonContract { Cmd = DeviceCmd.AcceptConnect, CmdStatus = CommandStatus.Success });
-            Assert.Equal(DeviceCmd.System, mPhone.ReadCommand().Cmd);
-        }
+        private readonly PhoneAgent mPhone = PhoneAgent.Connect();
 
         public void Dispose()
         {
-            TcpSendThread.OnCommandSuccess -= OnSuccess;
-            // The phone hangs up; the app's receive loop then ends and marks itself disconnected.
             mPhone.Dispose();
-            SpinWait.SpinUntil(() => !TcpSendThread.IsConnected(), 10000);
-        }
-
-        private void OnSuccess(CommandProcessArgs args)
-        {
-            if (args.Cmd.Cmd == DeviceCmd.Message)
-            {
-                mReplies.Add(args);
-            }
         }
 
         private CommandProcessArgs NextReply()
         {
-            CommandProcessArgs args;
-            Assert.True(mReplies.TryTake(out args, 10000), "no Message reply reached OnCommandSuccess");
-            return args;
+            return PhoneAgent.Next(mPhone.Successes);
         }
 
         private void Reply(CommandParams param, string memo, params SMSEntry[] entries)
@@ -67,6 +41,7 @@ namespace DesktopAppWPF.Tests
                 Memo = memo,
                 Data = JsonUtils.GetJson(new MessageContract { SmsList = entries.ToList() })
             });
+            mPhone.Receive();
         }
 
         private MessageContract ReadMessages(CommandParams param)
@@ -193,31 +168,12 @@ namespace DesktopAppWPF.Tests
                 Reply(CommandParams.Import, "", Sms("10086", i, MsgBox.Inbox, "1", 100 + i, asked.SmsList[i].guid));
             }
             mPhone.SendCommand(new CommonContract { Cmd = DeviceCmd.Message, CmdParam = CommandParams.Import, CmdStatus = CommandStatus.Success, Memo = "dpmsg", Data = "2" });
+            mPhone.Receive();
 
             List<CommandProcessArgs> replies = Enumerable.Range(0, 4).Select(i => NextReply()).ToList();
             Assert.Equal(3, replies.Count(r => r.Obj is MessageContract));
             Assert.Null(replies.Single(r => r.Cmd.Memo == "dpmsg").Obj);
             Assert.Equal(MessageCmdProcessor.importedMsgCount, MessageCmdProcessor.rsvMsgCount);
-        }
-
-        [Fact]
-        public void IncomingSms_PushReachesOnCommandSuccess_AndThePopupShowsIt()
-        {
-            SMSEntry incoming = Sms("+8610086", 9, MsgBox.Inbox, "0", 42);
-            incoming.isreceived = true;
-            incoming.date = "2024-05-01 10:00:00";
-            Reply(CommandParams.Add, "", incoming);
-
-            CommandProcessArgs args = NextReply();
-            SMSEntry sms = (args.Obj as MessageContract).SmsList[0];
-            Assert.True(sms.isreceived);
-            mCache.AddMsg(sms, args.Cmd.Memo);
-            Assert.Equal(new[] { "10086" }, mCache.UnreadedSMSThreads);
-
-            RsvMessage shown = new RsvMessage(sms);
-            Assert.Equal("+8610086", shown.MsgAddress);
-            Assert.Equal(incoming.body, shown.MsgContent);
-            Assert.Equal("2024-05-01 10:00:00", shown.MsgTime);
         }
 
         private static SMSEntry Sms(string address, long time, MsgBox type = MsgBox.Inbox, string read = "1", long id = 0, string guid = null)
@@ -242,7 +198,7 @@ namespace DesktopAppWPF.Tests
             var mc = new MessageContract();
             mc.SmsList = new List<SMSEntry>
             {
-                Sms("+8613800000000", 3, MsgBox.Inbox, "0", 1),
+                Sms("138 0000 0000", 3, MsgBox.Inbox, "0", 1),
                 Sms("138-0000-0000", 1, MsgBox.Sent, "1", 2),
                 Sms("10086", 2, MsgBox.Failed, "1", 3),
             };

@@ -1,10 +1,14 @@
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
+using System.Threading;
 using DesktopAppWPF.Common;
 using DesktopAppWPF.Common.Contracts;
+using Xunit;
 
 namespace DesktopAppWPF.Tests
 {
@@ -20,9 +24,14 @@ namespace DesktopAppWPF.Tests
         public const byte FlagGoOn = 1;
         public const byte FlagCancel = 3;
 
+        public const string Ip = "127.0.0.2";
+        public readonly BlockingCollection<CommandProcessArgs> Successes = new BlockingCollection<CommandProcessArgs>();
+        public readonly BlockingCollection<CommandProcessArgs> Failures = new BlockingCollection<CommandProcessArgs>();
+
         private readonly TcpListener mListener;
         private TcpClient mClient;
         private NetworkStream mStream;
+        private TcpClient mApp;
 
         /// <summary>
         /// Listens on ip:port, e.g. "127.0.0.2" and DeviceAdbPortMgr.AGENT_SEND_PORT for Wi-Fi.
@@ -32,6 +41,58 @@ namespace DesktopAppWPF.Tests
             mListener = new TcpListener(IPAddress.Parse(ip), port);
             mListener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
             mListener.Start();
+        }
+
+        /// <summary>
+        /// A fresh phone on Wi-Fi with the app connected to it as TcpSendThread stands once the
+        /// phone has accepted it: the app's commands go out on this connection. The app's receive
+        /// loop doesn't run (for a reply it reads Constant, whose start-up needs WPF): Receive()
+        /// does what the loop does with a reply. The app's success and fail events are collected.
+        /// Dispose ends both sides, so a failed test leaves nothing behind for the next.
+        /// </summary>
+        public static PhoneAgent Connect()
+        {
+            Utils.bIsUsb = false;
+            PhoneAgent phone = new PhoneAgent(Ip, DeviceAdbPortMgr.AGENT_SEND_PORT);
+            try
+            {
+                phone.mApp = new TcpClient();
+                phone.mApp.Connect(Ip, DeviceAdbPortMgr.AGENT_SEND_PORT);
+                phone.mApp.ReceiveTimeout = 10000;
+                phone.Accept();
+            }
+            catch
+            {
+                phone.Dispose();
+                throw;
+            }
+            typeof(TcpSendThread).GetField("mStream", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, phone.mApp.GetStream());
+            TcpSendThread.SetConnect(true);
+            TcpSendThread.OnCommandSuccess += phone.Successes.Add;
+            TcpSendThread.OnCommandFail += phone.Failures.Add;
+            return phone;
+        }
+
+        /// <summary>
+        /// The app reads the phone's next frame and hands it to its processor, as the receive
+        /// loop does; the processor reads what follows the frame.
+        /// </summary>
+        public void Receive()
+        {
+            NetworkStream app = mApp.GetStream();
+            int length = Utils.ReadLength(app);
+            CommonContract cc = JsonUtils.ParseFromJson<CommonContract>(Encoding.UTF8.GetString(Utils.ReadBytes(app, length)));
+            TcpSendThread.GetProcessor(cc).DoReceive();
+        }
+
+        /// <summary>
+        /// The next event of the collection, e.g. Successes; fails after 10 s.
+        /// </summary>
+        public static T Next<T>(BlockingCollection<T> events)
+        {
+            T args;
+            Assert.True(events.TryTake(out args, 10000), "no event");
+            return args;
         }
 
         /// <summary>
@@ -127,13 +188,25 @@ namespace DesktopAppWPF.Tests
         }
 
         /// <summary>
-        /// Closes the connection, as a phone that goes away does.
+        /// The phone goes away and the app stops; a receive loop the app started ends on the
+        /// hang-up before the app closes its side.
         /// </summary>
         public void Dispose()
         {
+            TcpSendThread.OnCommandSuccess -= Successes.Add;
+            TcpSendThread.OnCommandFail -= Failures.Add;
             if (mClient != null)
             {
                 mClient.Close();
+            }
+            if (mApp == null)
+            {
+                Thread.Sleep(300);
+            }
+            TcpSendThread.Stop();
+            if (mApp != null)
+            {
+                mApp.Close();
             }
             mListener.Stop();
         }
