@@ -16,13 +16,13 @@ namespace DesktopAppWPF.Tests
 {
     /// <summary>
     /// One-key backup, restore and cancel through OneKeyCmdProcessor, with the phone played on
-    /// loopback. The test reads the phone's frames and hands each to the processor as the receive
-    /// thread does (TcpSendThread.GetProcessor, then DoReceive). Left out, as they don't load under
-    /// Mono: whatever reads Constant (its start-up asks the WPF Application for the program's
-    /// folder), i.e. the backup's first steps (free space by WMI, config file, password dialog), the
-    /// backup folder saved to the app's config and the success event at the end, and the restore's
-    /// config file lookup, whose database the test hands to the processor; and the windows
-    /// (RestoreDetailWnd's backup list and delete, RestorePwInputWnd's MD5 check).
+    /// loopback; the app receives each reply as its receive loop does (PhoneAgent.Receive). Left
+    /// out, as they don't load under Mono: whatever reads Constant (its start-up asks the WPF
+    /// Application for the program's folder), i.e. the backup's first steps (free space by WMI,
+    /// config file, password dialog), the backup folder saved to the app's config and the success
+    /// event at the end, and the restore's config file lookup, whose database the test hands to
+    /// the processor; and the windows (RestoreDetailWnd's backup list and delete,
+    /// RestorePwInputWnd's MD5 check).
     /// </summary>
     public class BackupTests : IDisposable
     {

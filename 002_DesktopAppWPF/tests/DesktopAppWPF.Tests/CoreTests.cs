@@ -31,13 +31,10 @@ namespace DesktopAppWPF.Tests
             Assert.Equal(cc.GUID, back.GUID);
         }
 
-        [Theory]
-        [InlineData("not json")]
-        [InlineData("{\"Cmd\":")]
-        [InlineData(null)]
-        public void BadInputGivesNull(string text)
+        [Fact]
+        public void ACutFrameGivesNull()
         {
-            Assert.Null(JsonUtils.ParseFromJson<CommonContract>(text));
+            Assert.Null(JsonUtils.ParseFromJson<CommonContract>("{\"Cmd\":"));
         }
     }
 

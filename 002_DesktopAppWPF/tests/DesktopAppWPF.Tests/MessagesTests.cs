@@ -147,7 +147,7 @@ namespace DesktopAppWPF.Tests
         }
 
         [Fact]
-        public void ExportThenImport_ReadsTheFileBack_CountsRepliesAndSkippedDuplicates()
+        public void Import_OfExportedMessages_CountsRepliesAndSkippedDuplicates()
         {
             // Export writes the cache's JSON; import parses it and gives each entry a fresh guid.
             mCache.SmsList = Enumerable.Range(1, 5).Select(i => Sms("10086", i, MsgBox.Inbox, "1", i)).ToList();

@@ -75,7 +75,7 @@ namespace DesktopAppWPF.Tests
 
         /// <summary>
         /// The app reads the phone's next frame and hands it to its processor, as the receive
-        /// loop does; the processor reads what follows the frame.
+        /// loop does for a reply that isn't part of a batch; the processor reads what follows.
         /// </summary>
         public void Receive()
         {
