@@ -10,6 +10,10 @@ using Xunit;
 
 namespace DesktopAppWPF.Tests
 {
+    /// <summary>
+    /// The calendar jobs with the phone played on loopback, and Outlook's side through
+    /// OutlookUtil (Outlook itself is the stand-in in stubs/OutlookInterop).
+    /// </summary>
     public class CalendarTests
     {
         /// <summary>

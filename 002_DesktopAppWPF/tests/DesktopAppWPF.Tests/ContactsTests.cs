@@ -23,7 +23,7 @@ namespace DesktopAppWPF.Tests
             mPhone.Dispose();
         }
 
-        internal static RawidList Ids(int from, int count)
+        private static RawidList Ids(int from, int count)
         {
             RawidList ids = new RawidList();
             ids.rawIDs.AddRange(Enumerable.Range(from, count).Select(i => (long)i));
@@ -99,7 +99,7 @@ namespace DesktopAppWPF.Tests
             Assert.Equal("31", sent.Data);
         }
 
-        internal static string VcfFile(int size)
+        private static string VcfFile(int size)
         {
             string path = Path.Combine(Path.GetTempPath(), "contacts-" + Guid.NewGuid().ToString("N") + ".vcf");
             byte[] data = new byte[size];
