@@ -30,8 +30,11 @@ namespace DesktopAppWPF.Tests
         private readonly BlockingCollection<TransferEventArgs> mDone = new BlockingCollection<TransferEventArgs>();
         private string mSdDb;
 
-        public BackupTests()
+        private readonly Xunit.Abstractions.ITestOutputHelper mOut;
+
+        public BackupTests(Xunit.Abstractions.ITestOutputHelper output)
         {
+            mOut = output;
             TcpSendThread.OnTransferEvent += OnTransfer;
         }
 
@@ -44,6 +47,7 @@ namespace DesktopAppWPF.Tests
         [Fact]
         public void Backup_WritesDatabaseRowsAndDataFilesFromWhatThePhoneStreams()
         {
+            if (!SQLiteDBHelperTests.SqliteLoads(mOut)) return;
             byte[] contacts = Bytes(10000, 7);
             byte[] photo = Bytes(20000, 3);
             OneKeyCmdProcessor okp = StartBackup(new[] { "a.jpg" });
@@ -87,6 +91,7 @@ namespace DesktopAppWPF.Tests
         [Fact]
         public void Cancel_StopsTheFileTransferAndTheBackup()
         {
+            if (!SQLiteDBHelperTests.SqliteLoads(mOut)) return;
             OneKeyCmdProcessor okp = StartBackup(new[] { "a.jpg", "b.jpg" });
             mPhone.ReadCommand();
             mPhone.SendCommand(Reply(CommandParams.Export, null, "DONE"));
@@ -112,6 +117,7 @@ namespace DesktopAppWPF.Tests
         [Fact]
         public void Restore_TakesOnlyFullBackupsAndSendsTheFilesThePhoneLacks()
         {
+            if (!SQLiteDBHelperTests.SqliteLoads(mOut)) return;
             string folder = NewFolder();
             byte[] a = Bytes(100, 5), b = Bytes(12000, 9);
             string fa = DataFile(folder, "/sdcard/DCIM/a.jpg", a), fb = DataFile(folder, "/sdcard/DCIM/b.jpg", b);

@@ -5,33 +5,11 @@ using Xunit;
 namespace DesktopAppWPF.Tests
 {
     /// <summary>
-    /// The app's two connections to the phone agent: the send channel's handshake and the
-    /// control channel's cancel.
+    /// The control channel: a cancel from any progress window reaches the phone (the send
+    /// channel's handshake is in StartTests).
     /// </summary>
     public class ConnectionTests
     {
-        [Fact]
-        public void WifiConnectAnnouncesThePcAndAsksForThePhonesDetailsOnceAccepted()
-        {
-            Utils.bIsUsb = false;
-            using (PhoneAgent phone = new PhoneAgent(PhoneAgent.Ip, DeviceAdbPortMgr.AGENT_SEND_PORT))
-            {
-                TcpSendThread.Connect(PhoneAgent.Ip);
-                phone.Accept();
-                CommonContract hello = phone.ReadCommand();
-                Assert.Equal(DeviceCmd.Connecting, hello.Cmd);
-                Assert.False(JsonUtils.ParseFromJson<DeviceBuildInfo>(hello.Data).IsUSBMode);
-                Assert.False(TcpSendThread.IsConnected());
-
-                phone.SendCommand(new CommonContract { Cmd = DeviceCmd.AcceptConnect });
-
-                CommonContract ask = phone.ReadCommand();
-                Assert.Equal(DeviceCmd.System, ask.Cmd);
-                Assert.Equal(CommandParams.Get, ask.CmdParam);
-                Assert.True(TcpSendThread.IsConnected());
-            }
-        }
-
         [Fact]
         public void CancelReachesThePhoneOnTheControlChannelWithTheRunningCommandsGuid()
         {

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Data.SQLite;
 using DesktopAppWPF.Common;
@@ -40,9 +41,38 @@ namespace DesktopAppWPF.Tests
 
     public class SQLiteDBHelperTests
     {
+        private readonly Xunit.Abstractions.ITestOutputHelper mOut;
+
+        public SQLiteDBHelperTests(Xunit.Abstractions.ITestOutputHelper output)
+        {
+            mOut = output;
+        }
+
+        /// <summary>
+        /// System.Data.SQLite ships its native part for some machines only (linux-x64 here, not
+        /// Arm): where it doesn't load, tests that open a database say so and don't run.
+        /// </summary>
+        internal static bool SqliteLoads(Xunit.Abstractions.ITestOutputHelper output)
+        {
+            try
+            {
+                using (SQLiteConnection c = new SQLiteConnection("Data Source=:memory:"))
+                {
+                    c.Open();
+                }
+                return true;
+            }
+            catch (Exception e)
+            {
+                output.WriteLine("Not run: System.Data.SQLite's native library doesn't load on this machine (" + e.GetType().Name + ").");
+                return false;
+            }
+        }
+
         [Fact]
         public void RunsBatchesAndParametersOnAFileItCreated()
         {
+            if (!SqliteLoads(mOut)) return;
             string file = Path.Combine(Path.GetTempPath(), "sqlitedbhelper-test.db");
             File.Delete(file);
             SQLiteDBHelper.CreateDB(file, new[] { "CREATE TABLE backup(num INTEGER, name TEXT)" });

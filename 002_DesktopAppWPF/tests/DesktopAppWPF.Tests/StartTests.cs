@@ -18,7 +18,6 @@ namespace DesktopAppWPF.Tests
     /// </summary>
     public class StartTests
     {
-        private const string PHONE_IP = "127.0.0.2";
         private const int WAIT = 10000;
 
         /// <summary>
@@ -28,7 +27,7 @@ namespace DesktopAppWPF.Tests
         {
             Utils.bIsUsb = false;
             Utils.DeviceSerial = "S1";
-            TcpSendThread.Connect(PHONE_IP);
+            TcpSendThread.Connect(PhoneAgent.Ip);
             phone.Accept();
         }
 
@@ -50,7 +49,7 @@ namespace DesktopAppWPF.Tests
         {
             BlockingCollection<TransferEventArgs> events = new BlockingCollection<TransferEventArgs>();
             TcpSendThread.OnTransferEvent += events.Add;
-            using (PhoneAgent phone = new PhoneAgent(PHONE_IP, DeviceAdbPortMgr.AGENT_SEND_PORT))
+            using (PhoneAgent phone = new PhoneAgent(PhoneAgent.Ip, DeviceAdbPortMgr.AGENT_SEND_PORT))
             {
                 try
                 {
@@ -86,7 +85,7 @@ namespace DesktopAppWPF.Tests
         {
             BlockingCollection<TransferEventArgs> events = new BlockingCollection<TransferEventArgs>();
             TcpSendThread.OnTransferEvent += events.Add;
-            using (PhoneAgent phone = new PhoneAgent(PHONE_IP, DeviceAdbPortMgr.AGENT_SEND_PORT))
+            using (PhoneAgent phone = new PhoneAgent(PhoneAgent.Ip, DeviceAdbPortMgr.AGENT_SEND_PORT))
             {
                 try
                 {
@@ -117,7 +116,7 @@ namespace DesktopAppWPF.Tests
             {
                 // The broadcast address points at loopback: the search comes back as its own echo.
                 udp.SendSearch(IPAddress.Loopback);
-                using (UdpClient phone = new UdpClient(new IPEndPoint(IPAddress.Parse(PHONE_IP), 0)))
+                using (UdpClient phone = new UdpClient(new IPEndPoint(IPAddress.Parse(PhoneAgent.Ip), 0)))
                 {
                     IPEndPoint pc = new IPEndPoint(IPAddress.Loopback, LocalInfo.mLocalUpdPort);
                     byte[] close = Encoding.UTF8.GetBytes(LocalInfo.mCloseStr);
@@ -130,7 +129,7 @@ namespace DesktopAppWPF.Tests
                 UdpReceiveDataContract answer;
                 Assert.True(answers.TryTake(out answer, WAIT));
                 Assert.Equal("{\"mdl\":\"Pad\",\"ser\":\"S1\"}", answer.recvData);
-                Assert.Equal(PHONE_IP, answer.remoteIpInfo.Address.ToString());
+                Assert.Equal(PhoneAgent.Ip, answer.remoteIpInfo.Address.ToString());
                 Assert.False(answers.TryTake(out answer, 500));
             }
             finally
