@@ -769,7 +769,7 @@ namespace UserOutlook
                         )
                     {
                         string outlookAttendeeStr = convertToOutlookCalendarAttendeeStr(item.attendeeList, item.organizer);
-                        string targetAttendeeStr = convertToOutlookCalendarAttendeeStr(item.attendeeList, item.organizer);
+                        string targetAttendeeStr = convertToOutlookCalendarAttendeeStr(target.attendeeList, target.organizer);
                         if (IsSameStrCompare(outlookAttendeeStr, targetAttendeeStr))
                         {
                             // IsSameReminder treats a missing reminder on either side as a match.
@@ -847,7 +847,7 @@ namespace UserOutlook
                         )
                     {
                         string outlookAttendeeStr = convertToOutlookCalendarAttendeeStr(item.attendeeList, item.organizer);
-                        string targetAttendeeStr = convertToOutlookCalendarAttendeeStr(item.attendeeList, item.organizer);
+                        string targetAttendeeStr = convertToOutlookCalendarAttendeeStr(target.attendeeList, target.organizer);
                         if (IsSameStrCompare(outlookAttendeeStr, targetAttendeeStr))
                         {
                             if (IsSameReminder(item.reminderList, target.reminderList))
@@ -921,7 +921,7 @@ namespace UserOutlook
                 return false;
             }
             string outlookAttendeeStr = convertToOutlookCalendarAttendeeStr(ci.attendeeList, ci.organizer);
-            string targetAttendeeStr = convertToOutlookCalendarAttendeeStr(ci.attendeeList, ci.organizer);
+            string targetAttendeeStr = convertToOutlookCalendarAttendeeStr(target.attendeeList, target.organizer);
             if (!IsSameStrCompare(outlookAttendeeStr, targetAttendeeStr))
             {
                 return false;
