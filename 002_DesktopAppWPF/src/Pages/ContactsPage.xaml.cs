@@ -719,6 +719,8 @@ namespace DesktopAppWPF.Pages
             }
 
             tvProperties.ItemsSource = Allcon;
+            // A new list gets its containers on the next layout pass; UpdateLayout builds them now.
+            tvProperties.UpdateLayout();
             if (selectedTv.Header != null)
             {
                 bool isfind = false;
