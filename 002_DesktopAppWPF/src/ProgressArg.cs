@@ -14,7 +14,7 @@ namespace DesktopAppWPF
         private int mCurrentProgressValue;
         private int mTotalProgressValue;
         private string mInfor;
-        private bool mBtIsEnable;
+        private bool mBtIsEnable = true;
 
         public string CurrentItemName
         {
