@@ -173,18 +173,6 @@ namespace DesktopAppWPF
             }
         }
 
-        /// <summary>
-        /// Hands the phone's SD folder list (the reply to OneKey/SdFolders) to the folder window.
-        /// </summary>
-        public static void RaiseFinishReceiverSDFoldersEvent(string sdFolders)
-        {
-            FinishReceiverSDFoldersEventHandler handler = FinishReceiverSDFoldersEvent;
-            if (handler != null)
-            {
-                handler(sdFolders);
-            }
-        }
-
         public static object GetLocalData()
         {
             return mLocalCmdParam;

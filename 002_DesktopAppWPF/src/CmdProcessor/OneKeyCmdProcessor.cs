@@ -205,9 +205,8 @@ namespace DesktopAppWPF.CmdProcessor
                                 break;
                             }
                         #endregion
-                        // if the command is CheckRestoreDone or SdFolders,send the cmd data
+                        // if the command is CheckRestoreDone,send the cmd data
                         case CommandParams.CheckRestoreDone:
-                        case CommandParams.SdFolders:
                             {
                                 string json = JsonUtils.GetJson<CommonContract>(mCommonContract);
                                 lock (TcpSendThread.SocketWriteLock)
@@ -283,11 +282,6 @@ namespace DesktopAppWPF.CmdProcessor
                         case CommandParams.CheckRestoreDone:
                             {
                                 TcpSendThread.RaiseCmdSucessEvent(mCommonContract, "OK");
-                                break;
-                            }
-                        case CommandParams.SdFolders:
-                            {
-                                TcpSendThread.RaiseFinishReceiverSDFoldersEvent(mCommonContract.Data);
                                 break;
                             }
                         default:
