@@ -279,7 +279,6 @@ namespace DesktopAppWPF.Tests
             {
                 mc.UpdateSmsGroup(mc.SmsList[0]);
                 Assert.Equal("Operator", g.SmsName);
-                Assert.Equal("Operator(1)", g.NameWithCount);
             }
             finally
             {

@@ -19,51 +19,8 @@ namespace DesktopAppWPF.Common.Contracts
             }
         }
 
-        public string Address
-        {
-            get
-            {
-                return this.address;
-            }
-        }
-
         public UserContactItems UContact { get; private set; }
         public SimContact Scontact { get; private set; }
-
-        /// <summary>
-        /// For example, contact "Ann" with 3 messages gives "Ann(3)".
-        /// </summary>
-        public string NameWithCount
-        {
-            get
-            {
-                if (this.UContact != null)
-                {
-                    return string.Format("{0}({1})", this.UContact.mNameInfo.DISPLAY_NAME == null ? this.Address : this.UContact.mNameInfo.DISPLAY_NAME, this.SMSCount);
-                }
-                else
-                if (this.UContact == null && this.Scontact != null)
-                {
-                    return string.Format("{0}({1})", this.Scontact.name == "" ? this.Address : this.Scontact.name, this.SMSCount);
-                }
-                return this.AddressWithCount;
-            }
-        }
-
-        /// <summary>
-        /// Only phone contacts supply a picture. SIM contacts give null.
-        /// </summary>
-        public byte[] ContactImg
-        {
-            get
-            {
-                if (this.UContact != null)
-                {
-                    return this.UContact.mAvatorInfo.IMAGE;
-                }
-                return null;
-            }
-        }
 
         public int SMSCount
         {
@@ -77,17 +34,7 @@ namespace DesktopAppWPF.Common.Contracts
                 {
                     this.mSMSCount = value;
                     this.NotifyPropertyChanged("SMSCount");
-                    this.NotifyPropertyChanged("NameWithCount");
-                    this.NotifyPropertyChanged("AddressWithCount");
                 }
-            }
-        }
-
-        public string AddressWithCount
-        {
-            get
-            {
-                return string.Format("{0}({1})", this.address, this.SMSCount);
             }
         }
 
@@ -171,10 +118,6 @@ namespace DesktopAppWPF.Common.Contracts
         private void NotifyAll()
         {
             this.NotifyPropertyChanged("LastSMS");
-            this.NotifyPropertyChanged("AddressWithCount");
-            this.NotifyPropertyChanged("Address");
-            this.NotifyPropertyChanged("NameWithCount");
-            this.NotifyPropertyChanged("ContactImg");
             this.NotifyPropertyChanged("SmsName");
         }
 
