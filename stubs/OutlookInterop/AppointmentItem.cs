@@ -107,7 +107,6 @@ namespace Microsoft.Office.Interop.Outlook
         public OlDaysOfWeek DayOfWeekMask { get; set; }
         public int DayOfMonth { get; set; }
         public int Instance { get; set; }
-        public int Interval { get; set; }
         /// <summary>
         /// Minutes.
         /// </summary>
