@@ -211,7 +211,7 @@ namespace DesktopAppWPF.Pages
                             else if (string.Equals(args.Cmd.Memo, "addedpics", StringComparison.OrdinalIgnoreCase))
                             {
                                 addindex = 0;
-                                alladdedpics = pc ?? new PictureContract();
+                                alladdedpics = pc;
                                 foreach (PictureItem item in alladdedpics.mPictureList)
                                 {
                                     mPictureContract.mPictureList.Add(item);
@@ -220,8 +220,7 @@ namespace DesktopAppWPF.Pages
                                 SetTreeView();
                                 // Reopened for the thumbnail replies that follow; it closes when
                                 // addindex reaches the added count.
-                                if (alladdedpics.mPictureList.Count > 0)
-                                    ShowProgressWindow(ProgressType.Indeterminate, true, false);
+                                ShowProgressWindow(ProgressType.Indeterminate, true, false);
                             }
                             else if (pc != null)
                             {
@@ -229,12 +228,9 @@ namespace DesktopAppWPF.Pages
                                 foreach (PictureItem item in pc.mPictureList)
                                 {
                                     SetThumbnail(item);
-                                    if (addindex < alladdedpics.mPictureList.Count)
-                                    {
-                                        alladdedpics.mPictureList[addindex].picThumbnail = item.picThumbnail;
-                                        alladdedpics.mPictureList[addindex].hasBitmap = 1;
-                                        addindex++;
-                                    }
+                                    alladdedpics.mPictureList[addindex].picThumbnail = item.picThumbnail;
+                                    alladdedpics.mPictureList[addindex].hasBitmap = 1;
+                                    addindex++;
                                 }
                                 if (addindex == alladdedpics.mPictureList.Count)
                                 {
