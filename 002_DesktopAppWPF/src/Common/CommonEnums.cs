@@ -1,8 +1,7 @@
 namespace DesktopAppWPF.Common
 {
     // These enums travel to and from the phone agent as numbers (CommonContract, SMSEntry,
-    // OnekeyContract). The tree held no values, so they are declared here once, numbered in the
-    // order the gap notes list them; the agent and the tests' phone agent use the same numbers.
+    // OnekeyContract), declared here once.
 
     public enum DeviceCmd
     {
