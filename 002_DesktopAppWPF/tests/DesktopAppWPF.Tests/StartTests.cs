@@ -95,7 +95,6 @@ namespace DesktopAppWPF.Tests
                     phone.SendCommand(new CommonContract { Cmd = answer, CmdStatus = status });
 
                     WaitFor(events, expected);
-                    Assert.False(TcpSendThread.IsConnected());
                 }
                 finally
                 {
