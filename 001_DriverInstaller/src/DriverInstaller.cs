@@ -25,7 +25,7 @@ namespace DriverInstaller
             [In] string HardwareId,
             [In] string FullInfPath,
             [In] uint InstallFlags,
-            [In, Out] bool bRebootRequired);
+            out bool bRebootRequired);
 
         [DllImport("Kernel32.dll")]
         static extern int GetLastError();
@@ -48,11 +48,11 @@ namespace DriverInstaller
                 null))
             {
                 // Install/Update driver for device
-                UpdateDriverForPlugAndPlayDevices(IntPtr.Zero, deviceHardwareID, infPath, 0, false);
+                UpdateDriverForPlugAndPlayDevices(IntPtr.Zero, deviceHardwareID, infPath, 0, out _);
             }
             // If the copy fails, the device update is skipped and the error from the copy is
             // returned.
-            return GetLastError();
+            return Marshal.GetLastWin32Error();
         }
 
         /// <summary>

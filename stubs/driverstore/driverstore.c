@@ -11,6 +11,7 @@
 #include <stdlib.h>
 #include <string.h>
 #include <strings.h>
+#include <errno.h>
 
 #define ERROR_SUCCESS 0
 #define ERROR_FILE_NOT_FOUND 2
@@ -18,7 +19,8 @@
 #define ERROR_NO_SUCH_DEVINST 0xE000020B
 #define ERROR_NO_COMPAT_DRIVERS 0xE0000228
 
-static unsigned int last_error;
+/* The calls' error code is errno, which Mono keeps for Marshal.GetLastWin32Error after a SetLastError call. */
+#define last_error errno
 
 static const char *store_dir(void)
 {
@@ -130,7 +132,7 @@ static void record_driver(const char *id, const char *inf)
 }
 
 int UpdateDriverForPlugAndPlayDevices(void *hwndParent, const char *hardwareId, const char *fullInfPath,
-                                      unsigned int installFlags, int rebootRequired)
+                                      unsigned int installFlags, int *rebootRequired)
 {
     long size;
     int n, free_n;
@@ -143,6 +145,7 @@ int UpdateDriverForPlugAndPlayDevices(void *hwndParent, const char *hardwareId, 
     free(data);
     if (n >= 0) snprintf(name, sizeof name, "oem%d.inf", n);
     record_driver(hardwareId, n >= 0 ? name : fullInfPath);
+    if (rebootRequired) *rebootRequired = 0;
     last_error = ERROR_SUCCESS;
     return 1;
 }
