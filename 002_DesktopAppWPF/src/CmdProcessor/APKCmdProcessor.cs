@@ -516,6 +516,8 @@ namespace DesktopAppWPF.CmdProcessor
 							while (restSize < restLength)
 							{
 								s = binary.Read(buffer, restSize, restLength - restSize);
+								if (s <= 0)
+									throw new EndOfStreamException("Package is shorter than its recorded length");
 								restSize += s;
 							}
 							mStream.Write(buffer, 0, restLength);
@@ -610,6 +612,11 @@ namespace DesktopAppWPF.CmdProcessor
                     while (restSize < restLength)
                     {
                         s = apkFs.Read(buffer, restSize, restLength - restSize);
+                        if (s <= 0)
+                        {
+                            apkFs.Close();
+                            throw new EndOfStreamException("Backup package is shorter than its declared length");
+                        }
                         restSize += s;
                     }
                     mStream.Write(buffer, 0, restLength);
