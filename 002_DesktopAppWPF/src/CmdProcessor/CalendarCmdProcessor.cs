@@ -162,6 +162,11 @@ namespace DesktopAppWPF.CmdProcessor
                     while (pos < n)
                     {
                         nn = f.Read(buff, pos, n - pos);
+                        if (nn == 0)
+                        {
+                            f.Close();
+                            throw new EndOfStreamException("Batch file is shorter than its length header.");
+                        }
                         pos += nn;
                     }
                     count += n;
