@@ -133,6 +133,8 @@ namespace DesktopAppWPF.CmdProcessor
                         while (pos < n)
                         {
                             nn = f.Read(buff, pos, n - pos);
+                            if (nn <= 0)
+                                throw new EndOfStreamException("Call-log backup file ended before the stated length.");
                             pos += nn;
                         }
 
