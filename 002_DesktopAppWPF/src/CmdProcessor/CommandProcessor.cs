@@ -102,6 +102,7 @@ namespace DesktopAppWPF.CmdProcessor
                     long lastUpdateTickets = DateTime.Now.Ticks;
                     foreach (FileItem fi in fileList)
                     {
+                        bool headerSent = false;
                         try
                         {
                             // A cancel seen here stops before the next file's length header is
@@ -118,6 +119,7 @@ namespace DesktopAppWPF.CmdProcessor
                             byte[] fileInBytes = Common.Utils.IntToByte(fileLength);
 
                             mStream.Write(fileInBytes, 0, fileInBytes.Length);
+                            headerSent = true;
 
                             int isSent = 0;
                             _cmdProgress.CurrentItemName = fi.szName;
@@ -139,6 +141,8 @@ namespace DesktopAppWPF.CmdProcessor
                                 while (bytesTotalRead < frameSize)
                                 {
                                     byteRead = br.Read(buffer, bytesTotalRead, frameSize - bytesTotalRead);
+                                    if (byteRead == 0)
+                                        throw new EndOfStreamException("file shorter than its recorded length");
                                     bytesTotalRead += byteRead;
                                 }
 
@@ -184,13 +188,17 @@ namespace DesktopAppWPF.CmdProcessor
                         }
                         catch (Exception ex)
                         {
-                            // Other per-file errors are only logged, and the loop goes on to the
-                            // next file.
+                            // Other per-file errors are logged. Before the header a zero length is
+                            // sent and the loop goes on; after it the command fails.
                             MyDebug.WriteLine("sendFile11 err:" + ex.Message);
+                            if (headerSent)
+                                throw;
+                            byte[] fileInBytes = Common.Utils.IntToByte(0);
+                            mStream.Write(fileInBytes, 0, fileInBytes.Length);
                         }
                     }
 
-                    if (!IsBatchCmd)
+                    if (!IsBatchCmd && mCmdStatus != CommandStatus.Canceled)
                         TcpSendThread.RaiseCmdSucessEvent(cc);
                 }
                 catch (Exception e)
