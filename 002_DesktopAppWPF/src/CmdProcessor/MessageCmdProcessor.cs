@@ -93,7 +93,7 @@ namespace DesktopAppWPF.CmdProcessor
                                     fs.Close();
                                     if (inMmsDir)
                                     {
-                                        System.Diagnostics.Process.Start(mmsFile);
+                                        System.Diagnostics.Process.Start("explorer.exe", "/select,\"" + mmsFile + "\"");
                                     }
                                 }
                                 else
