@@ -1780,6 +1780,7 @@ namespace DesktopAppWPF.CmdProcessor
                 int alreadyToWrite = 0;
                 int realToWrite;
                 string json = "";
+                Decoder utf8Decoder = System.Text.Encoding.UTF8.GetDecoder();
                 while (alreadyToWrite < length)
                 {
                     realToWrite = SOCKET_BUFFER_WITH_MARK_SIZE;
@@ -1792,9 +1793,13 @@ namespace DesktopAppWPF.CmdProcessor
                     while (readed < realToWrite)
                     {
                         byRead = fs.Read(bytes, readed, realToWrite - readed);
+                        if (byRead <= 0)
+                            throw new EndOfStreamException("Backup file is shorter than its stated length.");
                         readed += byRead;
                     }
-                    json += System.Text.Encoding.UTF8.GetString(bytes, 0, realToWrite);
+                    char[] chars = new char[utf8Decoder.GetCharCount(bytes, 0, realToWrite)];
+                    utf8Decoder.GetChars(bytes, 0, realToWrite, chars, 0);
+                    json += new string(chars);
                     alreadyToWrite += realToWrite;
                     progress.CurrentItemProgressRate = alreadyToWrite * 1.0 / length;
                     TcpSendThread.RaiseCmdProgressChangedEvent(progress);
@@ -1897,6 +1902,7 @@ namespace DesktopAppWPF.CmdProcessor
                 int alreadyToWrite = 0;
                 int realToWrite;
                 string json = "";
+                Decoder utf8Decoder = System.Text.Encoding.UTF8.GetDecoder();
                 while (alreadyToWrite < length)
                 {
                     realToWrite = SOCKET_BUFFER_WITH_MARK_SIZE;
@@ -1909,9 +1915,13 @@ namespace DesktopAppWPF.CmdProcessor
                     while (readed < realToWrite)
                     {
                         byRead = fs.Read(bytes, readed, realToWrite - readed);
+                        if (byRead <= 0)
+                            throw new EndOfStreamException("Backup file is shorter than its stated length.");
                         readed += byRead;
                     }
-                    json += System.Text.Encoding.UTF8.GetString(bytes, 0, realToWrite);
+                    char[] chars = new char[utf8Decoder.GetCharCount(bytes, 0, realToWrite)];
+                    utf8Decoder.GetChars(bytes, 0, realToWrite, chars, 0);
+                    json += new string(chars);
                     alreadyToWrite += realToWrite;
                     progress.CurrentItemProgressRate = alreadyToWrite * 1.0 / length;
                     TcpSendThread.RaiseCmdProgressChangedEvent(progress);
