@@ -887,7 +887,7 @@ namespace DesktopAppWPF.Common
             try
             {
                 FileInfo fs = new FileInfo(fileName);
-                Stream fos = fs.OpenWrite();
+                Stream fos = fs.Create();
                 byte[] d = new System.Text.UTF8Encoding(true).GetBytes(data);
                 fos.Write(d, 0, d.Length);
                 fos.Close();
@@ -1206,13 +1206,13 @@ namespace DesktopAppWPF.Common
                 Process process = Process.Start(processStartInfo);
                 StreamReader reader = process.StandardOutput;
                 string strLine = reader.ReadLine();
-                Match match = Regex.Match(strLine, "versionName='(.*)'");
+                Match match = Regex.Match(strLine, "versionName='([^']*)'");
                 // Reads until a line matches. If output ends first, the null line makes
                 // Regex.Match throw and the catch returns null.
                 while (match.Length == 0 && strLine != null)
                 {
                     strLine = reader.ReadLine();
-                    match = Regex.Match(strLine, "versionName='(.*)'");
+                    match = Regex.Match(strLine, "versionName='([^']*)'");
                 }
                 if (match.Groups.Count == 2)
                 {
