@@ -67,6 +67,16 @@ namespace DesktopAppWPF.Pages
             // handler so a closed window is not called back.
             GetFileInfoThread.OnDone -= new GetFileInfoThread.DoneHandler(OnDone);
             GetFileInfoThread.OnDone += new GetFileInfoThread.DoneHandler(OnDone);
+            fileFolderResult.result = false;
+            this.Closed += (s, e) =>
+            {
+                GetFileInfoThread.OnDone -= new GetFileInfoThread.DoneHandler(OnDone);
+                mFileContract.mFileList.Clear();
+                if (_instance == this)
+                {
+                    _instance = null;
+                }
+            };
         }
 
         public static void ShowFileWin(string title, string hintText, string sizeText, String path = "",bool istemplatename = false)
@@ -347,7 +357,7 @@ namespace DesktopAppWPF.Pages
                     file.szPath = ofd.FileNames[i];
                     FileInfo fileinfo = new FileInfo(file.szPath);
                     // Extension includes the dot, so ".png" gives "png".
-                    file.szExt = fileinfo.Extension.Substring(1);
+                    file.szExt = fileinfo.Extension.TrimStart('.');
                     file.szSize = fileinfo.Length;
                     if (isApkPage)
                     {
@@ -447,9 +457,9 @@ namespace DesktopAppWPF.Pages
                             }
                             else if (s.IndexOf("versionName=") != -1 && file.apkVersion == null)
                             {
-                                // Takes everything from after versionName=' up to the line's last
-                                // character, which is dropped.
-                                file.apkVersion = Languages.Resources.Version + " " + s.Substring(s.IndexOf("versionName=") + 13, s.Length - 14 - s.IndexOf("versionName="));
+                                // Takes the value between versionName=' and its closing quote;
+                                // other fields may follow it on the line.
+                                file.apkVersion = Languages.Resources.Version + " " + s.Substring(s.IndexOf("versionName=") + 13).Split('\'')[0];
                             }
                         }
                         // The entry is extracted only if dir + iconpath resolves inside dir, so a
