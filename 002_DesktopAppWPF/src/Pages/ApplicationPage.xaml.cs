@@ -381,14 +381,15 @@ namespace DesktopAppWPF.Pages
 
         private void UninstallOne(object sender, RoutedEventArgs e)
         {
-            // The row button's Tag carries appName, so the app is matched by display name and the
-            // first match wins. Only user apps are searched, because the action column is hidden
-            // for system apps.
+            // The row's own item is matched when the button carries it as DataContext; otherwise
+            // the Tag's appName is matched and the first match wins. Only user apps are searched,
+            // because the action column is hidden for system apps.
             string str = (sender as myButton2).Tag.ToString();
+            AndroidApp rowApp = (sender as myButton2).DataContext as AndroidApp;
             AndroidApp appInfo = new AndroidApp();
             foreach (AndroidApp obj in appCollection)
             {
-                if (str.Equals(obj.appName))
+                if (rowApp != null ? obj == rowApp : str.Equals(obj.appName))
                 {
                     appInfo = obj;
                     // Clearing first and then setting SelectedItem leaves exactly this row
@@ -432,9 +433,8 @@ namespace DesktopAppWPF.Pages
 
                     mydataGrid.BeginInit();
 
-                    for (int i = 0; i < mydataGrid.SelectedItems.Count; i++)
+                    foreach (AndroidApp appinfo in mydataGrid.SelectedItems.Cast<AndroidApp>().ToList())
                     {
-                        AndroidApp appinfo = (AndroidApp)mydataGrid.SelectedItems[i];
                         NameList.ApkNameslist.Add(appinfo.pkgName);
                         appCollection.Remove(appinfo);
 
