@@ -74,21 +74,22 @@ namespace DesktopAppWPF.Pages
             if (folderBrowser.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 string targetBackupPath = folderBrowser.SelectedPath;
+                ManagementObject disk_m;
                 try
                 {
                     // Tests that the folder is writable by creating and removing a "test"
                     // subfolder; any failure rejects the choice.
                     Utils.CreateDir(System.IO.Path.Combine(targetBackupPath, "test"), false);
                     Directory.Delete(System.IO.Path.Combine(targetBackupPath, "test"));
+                    string disk = targetBackupPath.Substring(0, targetBackupPath.IndexOf(':') + 1);
+                    disk_m = new ManagementObject("win32_logicaldisk.deviceid=\"" + disk + "\"");
+                    disk_m.Get();
                 }
                 catch
                 {
                     MyMessageBox.ShowOkMsgBox(Languages.Resources.WarmPrompt, Languages.Resources.ChooseOtherPathAgain, true);
                     return;
                 }
-                string disk = targetBackupPath.Substring(0, targetBackupPath.IndexOf(':') + 1);
-                ManagementObject disk_m = new ManagementObject("win32_logicaldisk.deviceid=\"" + disk + "\"");
-                disk_m.Get();
 
                 // Strips a trailing DeviceNameSerial or DeviceNameSerial\BACKUP so the Combine
                 // below does not nest them twice. E.g. with serial SN and BACKUP "Backup":
