@@ -43,6 +43,7 @@ namespace DesktopAppWPF.Pages
         private MenuItem moveOutGroups = null;
         private ContextMenu contextMenu;
         private int DetailNumCount;
+        private int mMoRowSeq = 0;
         /// <summary>
         /// Static and starts unset. It is reset and set around the Outlook preparation step in the
         /// export path of OnCommandSuccess.
@@ -453,7 +454,7 @@ namespace DesktopAppWPF.Pages
 
                     for (int i = 0; i < contactsinfo.localContacts.Count; i++)
                     {
-                        if (contactsinfo.localContacts[i].mAvatorInfo.IMAGE != null)
+                        if (contactsinfo.localContacts[i].mAvatorInfo != null && contactsinfo.localContacts[i].mAvatorInfo.IMAGE != null)
                         {
                             try
                             {
@@ -502,7 +503,7 @@ namespace DesktopAppWPF.Pages
                             }
                         }
 
-                        if (contactsinfo.localContacts[i].mAvatorInfo.IMG != null)
+                        if (contactsinfo.localContacts[i].mAvatorInfo != null && contactsinfo.localContacts[i].mAvatorInfo.IMG != null)
                         {
                             contact.pic = contactsinfo.localContacts[i].mAvatorInfo.IMG;
                         }
@@ -571,7 +572,7 @@ namespace DesktopAppWPF.Pages
         {
             foreach (UserContactItems onecon in getcons.localContacts)
             {
-                if (contacts.accounts.Where(c => c.ACCOUNT_NAME == onecon.mContactAccount.ACCOUNT_NAME && c.ACCOUNT_TYPE == onecon.mContactAccount.ACCOUNT_TYPE).Count() == 0)
+                if (onecon.mContactAccount != null && contacts.accounts.Where(c => c.ACCOUNT_NAME == onecon.mContactAccount.ACCOUNT_NAME && c.ACCOUNT_TYPE == onecon.mContactAccount.ACCOUNT_TYPE).Count() == 0)
                 {
                     if (onecon.mContactAccount != null)
                     {
@@ -640,7 +641,7 @@ namespace DesktopAppWPF.Pages
                         int nggroupitem = 0;
                         foreach (UserContactItems us in contacts.localContacts)
                         {
-                            if (us.mContactAccount.ACCOUNT_NAME == account.ACCOUNT_NAME && us.mContactAccount.ACCOUNT_TYPE == account.ACCOUNT_TYPE && us.mGroupList.Count == 0)
+                            if (us.mContactAccount != null && us.mContactAccount.ACCOUNT_NAME == account.ACCOUNT_NAME && us.mContactAccount.ACCOUNT_TYPE == account.ACCOUNT_TYPE && us.mGroupList.Count == 0)
                             {
                                 nggroupitem++;
                             }
@@ -657,7 +658,7 @@ namespace DesktopAppWPF.Pages
                                     int count2 = 0;
                                     foreach (UserContactItems us in contacts.localContacts)
                                     {
-                                        if (us.mContactAccount.ACCOUNT_NAME == account.ACCOUNT_NAME && us.mContactAccount.ACCOUNT_TYPE == account.ACCOUNT_TYPE)
+                                        if (us.mContactAccount != null && us.mContactAccount.ACCOUNT_NAME == account.ACCOUNT_NAME && us.mContactAccount.ACCOUNT_TYPE == account.ACCOUNT_TYPE)
                                         {
                                             foreach (GroupInfo eachus in us.mGroupList)
                                             {
@@ -1428,6 +1429,7 @@ namespace DesktopAppWPF.Pages
             texbox.Margin = new Thickness(5, 0, 0, 0);
             // New rows default to key 1 in whichever type list is attached.
             combox.SelectedValue = 1;
+            string rowName = "n" + (++mMoRowSeq).ToString();
             // The index follows the order of the ListViewItems in the page: Phone, Email, IM,
             // Address, Organization.
             switch (index)
@@ -1437,8 +1439,8 @@ namespace DesktopAppWPF.Pages
                     texbox.KeyDown += KeyDown;
                     texbox.TextChanged += TextBox_TextChanged;
                     InputMethod.SetIsInputMethodEnabled(texbox, false);
-                    panel.Name = "MoTelphone_" + MoTelphone.Children.Count.ToString();
-                    deletetb.Name = "MoTelphone_" + MoTelphone.Children.Count.ToString();
+                    panel.Name = "MoTelphone_" + rowName;
+                    deletetb.Name = "MoTelphone_" + rowName;
                     ResetStack(panel, combox, texbox, deletetb);
                     MoTelphone.Children.Add(panel);
                     AddExpander.IsExpanded = false;
@@ -1446,8 +1448,8 @@ namespace DesktopAppWPF.Pages
 
                 case 1:
                     combox.ItemsSource = EmailTypes;
-                    panel.Name = "MoMail_" + MoMail.Children.Count.ToString();
-                    deletetb.Name = "MoMail_" + MoMail.Children.Count.ToString();
+                    panel.Name = "MoMail_" + rowName;
+                    deletetb.Name = "MoMail_" + rowName;
                     ResetStack(panel, combox, texbox, deletetb);
                     MoMail.Children.Add(panel);
                     AddExpander.IsExpanded = false;
@@ -1455,8 +1457,8 @@ namespace DesktopAppWPF.Pages
 
                 case 2:
                     combox.ItemsSource = ImTypes;
-                    panel.Name = "MoIM_" + MoIM.Children.Count.ToString();
-                    deletetb.Name = "MoIM_" + MoIM.Children.Count.ToString();
+                    panel.Name = "MoIM_" + rowName;
+                    deletetb.Name = "MoIM_" + rowName;
                     ResetStack(panel, combox, texbox, deletetb);
                     MoIM.Children.Add(panel);
                     AddExpander.IsExpanded = false;
@@ -1464,8 +1466,8 @@ namespace DesktopAppWPF.Pages
 
                 case 3:
                     combox.ItemsSource = PostalTypes;
-                    panel.Name = "MoPostal_" + MoPostal.Children.Count.ToString();
-                    deletetb.Name = "MoPostal_" + MoPostal.Children.Count.ToString();
+                    panel.Name = "MoPostal_" + rowName;
+                    deletetb.Name = "MoPostal_" + rowName;
                     ResetStack(panel, combox, texbox, deletetb);
                     MoPostal.Children.Add(panel);
                     AddExpander.IsExpanded = false;
@@ -1473,8 +1475,8 @@ namespace DesktopAppWPF.Pages
 
                 case 4:
                     combox.ItemsSource = OrganizationTypes;
-                    panel.Name = "MoOrganization_" + MoOrganization.Children.Count.ToString();
-                    deletetb.Name = "MoOrganization_" + MoOrganization.Children.Count.ToString();
+                    panel.Name = "MoOrganization_" + rowName;
+                    deletetb.Name = "MoOrganization_" + rowName;
                     ResetStack(panel, combox, texbox, deletetb);
                     MoOrganization.Children.Add(panel);
                     AddExpander.IsExpanded = false;
