@@ -661,7 +661,8 @@ namespace DesktopAppWPF.Pages
                 // here using the same 70-pixel shrink.
                 if (tbMessage.IsFocused)
                 {
-                    MsgList.Height = MsgList.Height - 70;
+                    if (sengMsgPanle.Visibility != Visibility.Visible)
+                        MsgList.Height = MsgList.Height - 70;
                     tbMessage.Height = 60;
                     tbMessage.FontSize = 15;
                     sengMsgPanle.Visibility = Visibility.Visible;
@@ -1288,7 +1289,8 @@ namespace DesktopAppWPF.Pages
                 // While the reply box is expanded, MsgList gives up 70 pixels (380 becomes 310),
                 // and tbMessage_LostFocus_1 gives them back. Every shrink must be matched by
                 // exactly one grow, or the list height drifts.
-                MsgList.Height = MsgList.Height - 70;
+                if (sengMsgPanle.Visibility != Visibility.Visible)
+                    MsgList.Height = MsgList.Height - 70;
                 tbMessage.Height = 60;
                 tbMessage.FontSize = 15;
                 sengMsgPanle.Visibility = Visibility.Visible;
@@ -1302,7 +1304,8 @@ namespace DesktopAppWPF.Pages
             // also discards any typed text.
             if (SmsdataGrid.SelectedItems.Count == 0 || tbMessage.Text == "")
             {
-                MsgList.Height = MsgList.Height + 70;
+                if (sengMsgPanle.Visibility == Visibility.Visible)
+                    MsgList.Height = MsgList.Height + 70;
                 tbMessage.Height = 25;
                 tbMessage.FontSize = 13;
                 tbMessage.Text = "";
