@@ -55,13 +55,14 @@ namespace DesktopAppWPF.Pages
                 gmailManage.Visibility = Visibility.Collapsed;
                 normalManage.Visibility = Visibility.Visible;
             }
+            Collection.Clear();
             foreach (var item in contacts.groups)
             {
                 if (item.mContactAccount.ACCOUNT_NAME == _acc.ACCOUNT_NAME &&
                     item.mContactAccount.ACCOUNT_TYPE == _acc.ACCOUNT_TYPE)
                 {
-                    // Collection is only replaced when a group entry matches this account.
-                    // Otherwise it keeps its earlier rows.
+                    // Collection was emptied above and is filled only from the entry that
+                    // matches this account.
                     Collection.Clear();
                     foreach (var _item in item.mGroupList)
                     {
