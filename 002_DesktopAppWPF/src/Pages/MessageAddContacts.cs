@@ -114,6 +114,10 @@ namespace DesktopAppWPF.Pages {
                     if (!cached)
                         DesktopAppWPF.Common.CacheManager.Instance.Contacts.Merge(contactsinfo);
                     ProcessContacts();
+                    foreach (var exist in existContacts)
+                        foreach (Contact list in msgcontactListBox.Items)
+                            if (exist.num == list.num)
+                                msgcontactListBox.SelectedItems.Add(list);
                    
                 }));
             }
@@ -154,7 +158,7 @@ namespace DesktopAppWPF.Pages {
             {
                 for (int i = 0; i < contacts.simContacts.Count; i++)
                 {
-                    if (contacts.simContacts[i].num != "")
+                    if (!string.IsNullOrEmpty(contacts.simContacts[i].num))
                     {
                         Contact tmp = new Contact();
                         var displayName = contacts.simContacts[i].name;
