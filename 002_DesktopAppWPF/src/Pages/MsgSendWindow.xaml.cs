@@ -192,7 +192,7 @@ namespace DesktopAppWPF.Pages
             }
             else if (e.Key == Key.Back)
             {
-                if (cDatas.ContactData.Count > 0)
+                if (cDatas.ContactData.Count > 0 && contactInput.Text == "")
                 {
                     Contact con = cDatas.ContactData[cDatas.ContactData.Count - 1];
                     // A chip is only dropped from the display when the box is empty.
