@@ -33,7 +33,8 @@ namespace DesktopAppWPF.Pages {
                 catch (Exception ex)
                 {
                     // If construction fails, null is returned. The caller's own catch then
-                    // swallows the failure and returns the previous mbr.
+                    // swallows the failure and returns mbr: None from ShowOkCancelMsgBox, the
+                    // previous result from the others.
                     DesktopAppWPF.Common.MyDebug.WriteLine("GetInstance err:" + ex.Message);
                 }
             }
@@ -46,7 +47,7 @@ namespace DesktopAppWPF.Pages {
         /// 显示固件更新提示
         public static MessageBoxResult ShowUpdateMsgBox(string title, string showText, string ver)
         {
-
+            mbr = MessageBoxResult.None;
             try
             {
                 // Uses its own window, not _instance, so GetInstance and CloseMsgBox never close
@@ -72,8 +73,8 @@ namespace DesktopAppWPF.Pages {
             {
                 DesktopAppWPF.Common.MyDebug.WriteLine("ShowUpdateMsgBox err:" + ex.Message);
             }
-            // The value is set by whichever button closed the box. If ShowDialog failed, this is
-            // the last box's result.
+            // The value is set by whichever button closed the box. If the box closed otherwise or
+            // ShowDialog failed, this is None.
             return mbr;
         }
 
@@ -160,6 +161,7 @@ namespace DesktopAppWPF.Pages {
 
         public static MessageBoxResult ShowOkCancelMsgBox(string title, string showText, bool isModalDialog = true)
         {
+            mbr = MessageBoxResult.None;
             try
             {
                 MyMessageBox msgBox = GetInstance();
