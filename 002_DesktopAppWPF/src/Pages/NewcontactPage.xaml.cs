@@ -113,6 +113,10 @@ namespace DesktopAppWPF.Pages
         public NewcontactPage(List<ContactAccount> a,List<GroupItem> b,string unknownnum="")
         {
             InitializeComponent();
+            if (File.Exists(Constant.TEMPPIC_ADDCON_FILE_PATH))
+            {
+                File.Delete(Constant.TEMPPIC_ADDCON_FILE_PATH);
+            }
             // InitializeComponent has already wired TextBox_TextChanged, so the number passed in
             // is filtered like typed input. If it holds a letter, the inserted text is removed
             // again.
@@ -330,14 +334,19 @@ namespace DesktopAppWPF.Pages
         /// <summary>
         /// Adds one more row (type ComboBox, TextBox, delete image) to a section. str must be the
         /// section panel's name, '_', and a number. The row and its image share that name, and
-        /// DeletebtnClick splits it to find the section. RegisterName throws on a name that is
-        /// already registered; the catch then logs it and the row is not added.
+        /// DeletebtnClick splits it to find the section. A deleted row leaves a number below the
+        /// count free, so a number still in use is raised until the name is free.
         /// </summary>
         private void AddStackPanel(StackPanel spl, List<ContactType> Source,string str)
         {
 
             try
             {
+                int index = spl.Children.Count;
+                while (this.FindName(str) != null)
+                {
+                    str = spl.Name + "_" + (++index).ToString();
+                }
                 StackPanel spanel = new StackPanel();
                 spanel.Name = str;
                 spanel.Orientation = System.Windows.Controls.Orientation.Horizontal;
