@@ -39,6 +39,10 @@ namespace DesktopAppWPF.Pages
         public ProgressIndeterminate()
         {
             this.InitializeComponent();
+            if (timer != null)
+            {
+                timer.Stop();
+            }
             timer = new DispatcherTimer();
             // This one-minute default is never started as it stands; only the timed
             // ShowWaitProgress starts the timer, after setting its own interval.
@@ -116,6 +120,7 @@ namespace DesktopAppWPF.Pages
             try
             {
                 ProgressIndeterminate progress = GetInstance();
+                DispatcherTimer progressTimer = timer;
                 ProgressIndeterminate.IsCancel = isCancel;
                 progress.Owner = Application.Current.MainWindow;
                 progress.WindowStartupLocation = WindowStartupLocation.CenterOwner;
@@ -125,12 +130,12 @@ namespace DesktopAppWPF.Pages
                 progress.CloseButton.Visibility = Visibility.Hidden;
                 progress.CancelButton.Visibility = Visibility.Hidden;
                 // Seconds above 59 are normalised: the default 3600 gives a one-hour interval.
-                timer.Interval = new TimeSpan(0, 0, seconds);
-                timer.Start();
+                progressTimer.Interval = new TimeSpan(0, 0, seconds);
+                progressTimer.Start();
                 progress.ShowDialog();
                 // Stops the timer once the dialog is closed by other means, so it cannot fire
                 // during a later dialog.
-                timer.Stop();
+                progressTimer.Stop();
             }
             catch (Exception ex)
             {
