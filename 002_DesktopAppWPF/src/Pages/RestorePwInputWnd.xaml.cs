@@ -14,12 +14,14 @@ namespace DesktopAppWPF.Pages
         private string  password="";
         public RestorePwInputWnd()
         {
+            mbr = MessageBoxResult.None;
             InitializeComponent();
             mInputPassword.Focus();
         }
 
         public RestorePwInputWnd(Window wnd,string pw)
         {
+            mbr = MessageBoxResult.None;
             InitializeComponent();
             mInputPassword.Focus();
             this.Owner = wnd;
