@@ -115,6 +115,10 @@ namespace DesktopAppWPF.Pages
                 }
                 this.Close();
                 _instance = null;
+                if (_liveUpdateProgress == this)
+                {
+                    _liveUpdateProgress = null;
+                }
 
             }
         }
