@@ -1558,9 +1558,10 @@ namespace DesktopAppWPF.Pages
                                 if (olu.CalendarItemIsSame(ce.item, ccItem.item, false, false))
                                 {
                                     // Both sides made the same edit, so only the cache is updated
-                                    // and the Outlook event is dropped.
+                                    // and both events are dropped.
                                     this.UpdateDatatoDb2(ccItem.item.EntryID, JsonUtils.GetJson<CalendarItem>(ccItem.item), SyncRuleType);
                                     sOCEvents.events.Remove(ccItem);
+                                    sDCEvents.events.Remove(ce);
                                 }
                                 else
                                 {
@@ -1704,10 +1705,10 @@ namespace DesktopAppWPF.Pages
                                     hasRedunc = true;
                                     break;
                                 }
-                                if (!hasRedunc)
-                                {
-                                    ++dei;
-                                }
+                            }
+                            if (!hasRedunc)
+                            {
+                                ++dei;
                             }
                             continue;
 
@@ -1758,6 +1759,7 @@ namespace DesktopAppWPF.Pages
                                 {
                                     this.UpdateDatatoDb2(ccItem.item.EntryID, JsonUtils.GetJson<CalendarItem>(ccItem.item), SyncRuleType);
                                     sDCEvents.events.Remove(ccItem);
+                                    sOCEvents.events.Remove(ce);
                                 }
                                 else
                                 {
@@ -2053,8 +2055,8 @@ namespace DesktopAppWPF.Pages
         private void usingDeviceData(UserOutlook.OutlookUtil olu, CalendarSyncEvent ocse, CalendarSyncEvent dcse)
         {
             // This keeps the device side. Outlook update against device update stores the device
-            // version in the cache. Otherwise the device event goes back into sDCEvents to be
-            // written into Outlook.
+            // version in the cache and puts it into sDCEvents. Otherwise the device event goes back
+            // into sDCEvents to be written into Outlook.
             switch (ocse.operation)
             {
                 case "I":
@@ -2065,6 +2067,7 @@ namespace DesktopAppWPF.Pages
                         if (dcse.operation == UPDATE)
                         {
                             this.UpdateDatatoDb2(dcse.item.EntryID, JsonUtils.GetJson<CalendarItem>(dcse.item), SyncRuleType);
+                            this.sDCEvents.events.Add(dcse);
                         }
                         else
                         {
@@ -2106,6 +2109,7 @@ namespace DesktopAppWPF.Pages
                         if (ocse.operation == UPDATE)
                         {
                             this.UpdateDatatoDb2(ocse.item.EntryID, JsonUtils.GetJson<CalendarItem>(ocse.item), SyncRuleType);
+                            this.sOCEvents.events.Add(ocse);
                         }
                         else
                         {
