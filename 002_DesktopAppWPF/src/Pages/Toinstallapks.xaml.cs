@@ -48,6 +48,8 @@ namespace DesktopAppWPF.Pages
                 foreach (string file_name in dialog.FileNames)
                 {
                     FileInfo theFileInfo = new FileInfo(file_name);
+                    if (!theFileInfo.Extension.Equals(".apk", StringComparison.OrdinalIgnoreCase))
+                        continue;
                     AndroidApp oneApk = new AndroidApp();
                     // Drops the last four characters: "game.apk" (8) becomes "game".
                     oneApk.appName = theFileInfo.Name.Substring(0, theFileInfo.Name.Length - 4);
