@@ -76,6 +76,7 @@ namespace DesktopAppWPF.Pages
             // setFolderinSd goes through the Dispatcher, so this event may be raised off the UI
             // thread.
             TcpSendThread.FinishReceiverSDFoldersEvent += new TcpSendThread.FinishReceiverSDFoldersEventHandler(TcpSendThread_FinishReceiverSDFoldersEvent);
+            this.Closed += (s, e) => TcpSendThread.FinishReceiverSDFoldersEvent -= TcpSendThread_FinishReceiverSDFoldersEvent;
         }
 
         void TcpSendThread_FinishReceiverSDFoldersEvent(string sdfolderstring)
@@ -128,6 +129,7 @@ namespace DesktopAppWPF.Pages
                     {
                         FolderDetailsInfo folder = new FolderDetailsInfo();
                         folder.FolderName = ss[i];
+                        folder.IsSelected = NotBackupFolder == null || !NotBackupFolder.Contains(ss[i]);
                         folders.Folders_SD.Add(folder);
                     }
                 }
