@@ -274,11 +274,12 @@ namespace DesktopAppWPF
                 {
                     if (ps == null)
                     {
+                        CommandProcessor processor = mProcessor;
                         ps = obj =>
                         {
-                            mProcessor.IsBatchCmd = isBatchCmd;
-                            mProcessor.BatchCmdProgress = progress;
-                            mProcessor.DoSend(cmdParam);
+                            processor.IsBatchCmd = isBatchCmd;
+                            processor.BatchCmdProgress = progress;
+                            processor.DoSend(cmdParam);
                         };
                     }
 
