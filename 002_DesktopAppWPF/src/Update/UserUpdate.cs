@@ -229,7 +229,8 @@ namespace DesktopAppWPF.Update
                     WindowsDelFile(FileSavePath);
                 }
             }
-            WindowsRunFile(FileExePath, arg, 0);
+            if (bIsRunsuccessed)
+                WindowsRunFile(FileExePath, arg, 0);
 
             if (bIsRunsuccessed)
                 return true;
