@@ -24,7 +24,14 @@ namespace DesktopAppWPF.controls
 
         public static readonly DependencyProperty ItemsSourceProperty =
             DependencyProperty.Register("ItemsSource", typeof(object),
-                typeof(FrmCheckedComboBox), new UIPropertyMetadata(null));
+                typeof(FrmCheckedComboBox), new UIPropertyMetadata(null, OnItemsSourceChanged));
+
+        private static void OnItemsSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var control = (FrmCheckedComboBox)d;
+            control.CheckableCombo.ItemsSource = e.NewValue as System.Collections.IEnumerable;
+            control.SetText();
+        }
 
         public static readonly DependencyProperty TextProperty =
                 DependencyProperty.Register("Text", typeof(string), typeof(FrmCheckedComboBox),
