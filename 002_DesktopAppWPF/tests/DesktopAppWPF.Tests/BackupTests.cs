@@ -157,6 +157,22 @@ namespace DesktopAppWPF.Tests
             Assert.Equal(CommandParams.Import, PhoneAgent.Next(mPhone.Successes).Cmd.CmdParam);
         }
 
+        [Fact]
+        public void Restore_OfAFileShorterThanItsStatedLengthEndsInsteadOfHanging()
+        {
+            string file = DataFile(NewFolder(), "calllog", Bytes(20000, 2));
+            using (FileStream fs = File.OpenWrite(file))
+            {
+                fs.SetLength(fs.Length - 10000);
+            }
+            // The call-log step of a restore, as RestoreCalllog hands the file to its processor.
+            Task<CommandProcessor> step = Task.Run(() => TcpSendThread.SendCommand(
+                new CommonContract { Cmd = DeviceCmd.CallLog, CmdParam = CommandParams.Import }, true, new ProgressArg(), file, false));
+
+            Assert.True(step.Wait(10000), "the restore hung on the short file");
+            Assert.Equal(CommandParams.Import, mPhone.ReadCommand().CmdParam);
+        }
+
         #region helpers
         private string ConfigDb
         {
