@@ -1817,7 +1817,7 @@ namespace DesktopAppWPF.CmdProcessor
                     // Set the memo tag to for not handling the cmd done as usual
                     mCommonContract.Memo = Constant.BATCH_CMD_TAG;
                     mCommonContract.Memo1 = mApkFileNum.ToString();
-                    CurrentSubCmdProcessor = (CommandProcessor)TcpSendThread.SendCommand(mCommonContract, true, null, null);
+                    CurrentSubCmdProcessor = TcpSendThread.SendCommand(mCommonContract, true, null, null);
                 }
             }
         }
@@ -1837,7 +1837,7 @@ namespace DesktopAppWPF.CmdProcessor
                 cmd.Memo = Constant.BATCH_CMD_TAG;
                 // Start to restore contacts
                 // sub step 1
-                CurrentSubCmdProcessor = (CommandProcessor)TcpSendThread.SendCommand(cmd, true, progress, file);
+                CurrentSubCmdProcessor = TcpSendThread.SendCommand(cmd, true, progress, file);
                 // sub step 2
                 progress.TotalProgressRate = ((double)(mApkFileNum + mOtherFileNum + 1) / mRestoreFileNum);
                 progress.CurrentItemName = Resources.RestoreContacts;
@@ -1860,7 +1860,7 @@ namespace DesktopAppWPF.CmdProcessor
                 cmd.Memo = Constant.BATCH_CMD_TAG;
                 // Start to restore calendars
                 // sub step 1
-                CurrentSubCmdProcessor = (CommandProcessor)TcpSendThread.SendCommand(cmd, true, progress, file);
+                CurrentSubCmdProcessor = TcpSendThread.SendCommand(cmd, true, progress, file);
                 // sub step 2
                 progress.TotalProgressRate = ((double)(mApkFileNum + mOtherFileNum + mContactNum) / mRestoreFileNum);
                 progress.CurrentItemName = Resources.RestoreCalendar;
@@ -1882,7 +1882,7 @@ namespace DesktopAppWPF.CmdProcessor
                 cmd.Cmd = DeviceCmd.Message;
                 cmd.CmdParam = CommandParams.Import;
                 cmd.Memo = TAGS_MMS;
-                CurrentSubCmdProcessor = (CommandProcessor)TcpSendThread.SendCommand(cmd, true, progress, file);
+                CurrentSubCmdProcessor = TcpSendThread.SendCommand(cmd, true, progress, file);
             }
         }
 
@@ -1937,7 +1937,7 @@ namespace DesktopAppWPF.CmdProcessor
                     mCommonContract.Cmd = DeviceCmd.Message;
                     mCommonContract.CmdParam = CommandParams.Import;
                     mCommonContract.Memo = Constant.BATCH_CMD_TAG;
-                    CurrentSubCmdProcessor = (CommandProcessor)TcpSendThread.SendCommand(mCommonContract, true, null, null);
+                    CurrentSubCmdProcessor = TcpSendThread.SendCommand(mCommonContract, true, null, null);
                 }
             }
         }
@@ -2044,7 +2044,7 @@ namespace DesktopAppWPF.CmdProcessor
                 cmd.Cmd = DeviceCmd.APK;
                 cmd.CmdParam = CommandParams.Add;
                 cmd.Memo = Constant.BATCH_CMD_TAG;
-                CurrentSubCmdProcessor = (CommandProcessor)TcpSendThread.SendCommand(cmd, true, progress, file);
+                CurrentSubCmdProcessor = TcpSendThread.SendCommand(cmd, true, progress, file);
             }
         }
 
@@ -2061,7 +2061,7 @@ namespace DesktopAppWPF.CmdProcessor
                 cmd.Cmd = DeviceCmd.APK;
                 cmd.CmdParam = CommandParams.Import;
                 cmd.Memo = TAGS_APK_DATA;
-                CurrentSubCmdProcessor = (CommandProcessor)TcpSendThread.SendCommand(cmd, true, progress, file);
+                CurrentSubCmdProcessor = TcpSendThread.SendCommand(cmd, true, progress, file);
             }
         }
 
@@ -2078,7 +2078,7 @@ namespace DesktopAppWPF.CmdProcessor
                 cmd.Cmd = DeviceCmd.CallLog;
                 cmd.CmdParam = CommandParams.Import;
                 cmd.Memo = Constant.BATCH_CMD_TAG;
-                CurrentSubCmdProcessor = (CommandProcessor)TcpSendThread.SendCommand(cmd, true, progress, file);
+                CurrentSubCmdProcessor = TcpSendThread.SendCommand(cmd, true, progress, file);
             }
         }
 
@@ -2095,7 +2095,7 @@ namespace DesktopAppWPF.CmdProcessor
                 cmd.Cmd = DeviceCmd.APK;
                 cmd.CmdParam = CommandParams.Import;
                 cmd.Memo = TAGS_SETTING;
-                CurrentSubCmdProcessor = (CommandProcessor)TcpSendThread.SendCommand(cmd, true, progress, file);
+                CurrentSubCmdProcessor = TcpSendThread.SendCommand(cmd, true, progress, file);
             }
         }
 
