@@ -690,12 +690,12 @@ namespace DesktopAppWPF.Pages
                     {
                         if (ele is ComboBox)
                         {
-                            ComboBox combox = (ComboBox)ele as ComboBox;
+                            ComboBox combox = ele as ComboBox;
                             phoneinfo.PHONE_TYPE = combox.SelectedValue.ToString();
                         }
                         else if (ele is TextBox)
                         {
-                            TextBox txtbox = (TextBox)ele as TextBox;
+                            TextBox txtbox = ele as TextBox;
                             phoneinfo.PHONE_NUMBER = txtbox.Text.Trim();
                         }
 
@@ -720,12 +720,12 @@ namespace DesktopAppWPF.Pages
                     {
                         if (ele is ComboBox)
                         {
-                            ComboBox combox = (ComboBox)ele as ComboBox;
+                            ComboBox combox = ele as ComboBox;
                             email.EMAIL_TYPE = combox.SelectedValue.ToString();
                         }
                         else if (ele is TextBox)
                         {
-                            TextBox txtbox = (TextBox)ele as TextBox;
+                            TextBox txtbox = ele as TextBox;
                             email.EMAIL_ADDRESS = txtbox.Text.Trim();
                         }
                     }
@@ -747,12 +747,12 @@ namespace DesktopAppWPF.Pages
                     {
                         if (ele is ComboBox)
                         {
-                            ComboBox combox = (ComboBox)ele as ComboBox;
+                            ComboBox combox = ele as ComboBox;
                             info.PROTOCOL_TYPE = combox.SelectedValue.ToString();
                         }
                         if (ele is TextBox)
                         {
-                            TextBox txtbox = (TextBox)ele as TextBox;
+                            TextBox txtbox = ele as TextBox;
                             info.PROTOCOL = txtbox.Text.Trim();
                         }
                     }
@@ -774,12 +774,12 @@ namespace DesktopAppWPF.Pages
                     {
                         if (ele is ComboBox)
                         {
-                            ComboBox combox = (ComboBox)ele as ComboBox;
+                            ComboBox combox = ele as ComboBox;
                             info.POSTAL_TYPE = combox.SelectedValue.ToString();
                         }
                         if (ele is TextBox)
                         {
-                            TextBox txtbox = (TextBox)ele as TextBox;
+                            TextBox txtbox = ele as TextBox;
                             info.FORMATTED_ADDRESSED = txtbox.Text.Trim();
                         }
                     }
@@ -801,12 +801,12 @@ namespace DesktopAppWPF.Pages
                     {
                         if (ele is ComboBox)
                         {
-                            ComboBox combox = (ComboBox)ele as ComboBox;
+                            ComboBox combox = ele as ComboBox;
                             organinfo.ORG_TYPE = combox.SelectedValue.ToString();
                         }
                         if (ele is TextBox)
                         {
-                            TextBox txtbox = (TextBox)ele as TextBox;
+                            TextBox txtbox = ele as TextBox;
                             organinfo.COMPANY = txtbox.Text.Trim();
                         }
                     }
