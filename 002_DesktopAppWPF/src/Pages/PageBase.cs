@@ -141,7 +141,7 @@ namespace DesktopAppWPF.Pages
                         case Common.CommandParams.Get:
                             // A memo of "FL" or "F" empties the message cache before the results
                             // arrive; other memo values keep the existing entries.
-                            if ((string)args.Cmd.Memo == "FL" || (string)args.Cmd.Memo == "F")
+                            if (args.Cmd.Memo == "FL" || args.Cmd.Memo == "F")
                             {
                                 Common.CacheManager.Instance.Messages.SmsList.Clear(); //清除原数据
                             }
@@ -157,7 +157,7 @@ namespace DesktopAppWPF.Pages
 
                             // The contact cache is emptied for the same memo values, then the
                             // received data is merged in.
-                            if ((string)args.Cmd.Memo == "F" || (string)args.Cmd.Memo == "FL")//"F"OR"FL"->清空缓存
+                            if (args.Cmd.Memo == "F" || args.Cmd.Memo == "FL")//"F"OR"FL"->清空缓存
                             {
                                 Common.CacheManager.Instance.Contacts.Clear();
                             }
