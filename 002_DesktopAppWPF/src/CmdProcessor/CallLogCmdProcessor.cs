@@ -202,7 +202,7 @@ namespace DesktopAppWPF.CmdProcessor
 
                     f.Write(buffer, 0, buffer.Length);
                     count += n;
-                    end = (int)mStream.ReadByte();
+                    end = mStream.ReadByte();
                     if (end == 3)
                     {
                         MyDebug.WriteLine(mCommonContract.Cmd + " canceled 2");

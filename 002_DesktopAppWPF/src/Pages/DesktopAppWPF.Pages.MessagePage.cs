@@ -784,7 +784,7 @@ namespace DesktopAppWPF.Pages
                             }
 
                             FileStream fs = (FileStream)svaeFileDialog.OpenFile();
-                            fs.Write(writerByte, 0, (int)writerByte.Length);
+                            fs.Write(writerByte, 0, writerByte.Length);
                             fs.Close();
                         }
                         catch (Exception ex)
@@ -990,7 +990,7 @@ namespace DesktopAppWPF.Pages
                         {
                             foreach (SMSEntry entry in mMessages.SmsList)
                             {
-                                if (entry.realaddress == (each as SMSGroup).LastSMS.realaddress)
+                                if (entry.realaddress == each.LastSMS.realaddress)
                                 {
 
 

@@ -29,7 +29,7 @@ namespace DesktopAppWPF.Pages
                 mProgress.TotalProgressValue = count;
                 // Maximum is set before the DataContext so the bound value is not clamped to the
                 // ProgressBar's default maximum of 100.
-                msgsendPBar.Maximum = (double)count;
+                msgsendPBar.Maximum = count;
                 mProgress.Infor = mProgress.CurrentProgressValue + "/" + count;
                 this.DataContext = mProgress;
             }
@@ -39,7 +39,7 @@ namespace DesktopAppWPF.Pages
         {
             ProgressBar pb = sender as ProgressBar;
             // The dialog closes itself once the bound value reaches the item count.
-            if (pb.Value == (double)count)
+            if (pb.Value == count)
             {
                 isClosed = true;
                 this.DialogResult = true;

@@ -991,7 +991,7 @@ namespace DesktopAppWPF.Pages
                 long temppath = 0;
                 for (int i = 0; i < temp.Count; i++)
                 {
-                    MusicItem itm = temp[i] as MusicItem;
+                    MusicItem itm = temp[i];
                     temppath += itm.itemSize;
                 }
                 TotalMusics.Text = string.Format(Languages.Resources.TotalMusics, temp.Count, Utils.ConvertByte(temppath.ToString()));

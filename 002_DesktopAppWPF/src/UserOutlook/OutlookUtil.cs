@@ -499,7 +499,7 @@ namespace UserOutlook
                 ap.Location = item.eventLocation;
                 // Here allDay is an int compared against CommonContract.YES; the CalendarBindItem
                 // used by ImportCalendar carries a bool instead.
-                if (item.allDay == (int)CommonContract.YES)
+                if (item.allDay == CommonContract.YES)
                 {
                     ap.AllDayEvent = true;
                 }
@@ -632,7 +632,7 @@ namespace UserOutlook
                 AppointmentItem ap = (AppointmentItem)mOutlookAp.Session.GetItemFromID(item.EntryID);
                 ap.Subject = item.title;
                 ap.Location = item.eventLocation;
-                if (item.allDay == (int)CommonContract.YES)
+                if (item.allDay == CommonContract.YES)
                 {
                     ap.AllDayEvent = true;
                 }
@@ -1087,7 +1087,7 @@ namespace UserOutlook
                     if (!(bool)data.Rows[i]["IsDeleted"])
                     {
                         string ss = data.Rows[i]["Data"].ToString();
-                        CalendarItem item = (CalendarItem)JsonUtils.ParseFromJson<CalendarItem>(ss);
+                        CalendarItem item = JsonUtils.ParseFromJson<CalendarItem>(ss);
                         if (item != null)
                         {
                             item.EntryID = data.Rows[i]["EntryID"].ToString();
