@@ -84,7 +84,7 @@ namespace DesktopAppWPF.CmdProcessor
                                     int fileLen = Utils.ReadLength(mStream);
                                     for (int i = 0; i < fileLen; )
                                     {
-                                        int length = ((fileLen - i) > 8192) ? 8192 : (fileLen - i);
+                                        int length = ((fileLen - i) > SOCKET_BUFFER_SIZE) ? SOCKET_BUFFER_SIZE : (fileLen - i);
                                         byte[] buf = Utils.ReadBytes(mStream, length);
                                         fs.Write(buf, 0, buf.Length);
                                         i += length;
