@@ -133,6 +133,8 @@ namespace DesktopAppWPF.CmdProcessor
                         while (pos < n)
                         {
                             nn = f.Read(buff, pos, n - pos);
+                            if (nn <= 0)
+                                throw new EndOfStreamException("Call-log backup file ended before the stated length.");
                             pos += nn;
                         }
 
@@ -200,7 +202,7 @@ namespace DesktopAppWPF.CmdProcessor
 
                     f.Write(buffer, 0, buffer.Length);
                     count += n;
-                    end = (int)mStream.ReadByte();
+                    end = mStream.ReadByte();
                     if (end == 3)
                     {
                         MyDebug.WriteLine(mCommonContract.Cmd + " canceled 2");

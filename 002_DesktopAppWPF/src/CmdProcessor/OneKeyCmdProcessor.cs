@@ -1780,6 +1780,7 @@ namespace DesktopAppWPF.CmdProcessor
                 int alreadyToWrite = 0;
                 int realToWrite;
                 string json = "";
+                Decoder utf8Decoder = System.Text.Encoding.UTF8.GetDecoder();
                 while (alreadyToWrite < length)
                 {
                     realToWrite = SOCKET_BUFFER_WITH_MARK_SIZE;
@@ -1792,9 +1793,13 @@ namespace DesktopAppWPF.CmdProcessor
                     while (readed < realToWrite)
                     {
                         byRead = fs.Read(bytes, readed, realToWrite - readed);
+                        if (byRead <= 0)
+                            throw new EndOfStreamException("Backup file is shorter than its stated length.");
                         readed += byRead;
                     }
-                    json += System.Text.Encoding.UTF8.GetString(bytes, 0, realToWrite);
+                    char[] chars = new char[utf8Decoder.GetCharCount(bytes, 0, realToWrite)];
+                    utf8Decoder.GetChars(bytes, 0, realToWrite, chars, 0);
+                    json += new string(chars);
                     alreadyToWrite += realToWrite;
                     progress.CurrentItemProgressRate = alreadyToWrite * 1.0 / length;
                     TcpSendThread.RaiseCmdProgressChangedEvent(progress);
@@ -1812,7 +1817,7 @@ namespace DesktopAppWPF.CmdProcessor
                     // Set the memo tag to for not handling the cmd done as usual
                     mCommonContract.Memo = Constant.BATCH_CMD_TAG;
                     mCommonContract.Memo1 = mApkFileNum.ToString();
-                    CurrentSubCmdProcessor = (CommandProcessor)TcpSendThread.SendCommand(mCommonContract, true, null, null);
+                    CurrentSubCmdProcessor = TcpSendThread.SendCommand(mCommonContract, true, null, null);
                 }
             }
         }
@@ -1832,7 +1837,7 @@ namespace DesktopAppWPF.CmdProcessor
                 cmd.Memo = Constant.BATCH_CMD_TAG;
                 // Start to restore contacts
                 // sub step 1
-                CurrentSubCmdProcessor = (CommandProcessor)TcpSendThread.SendCommand(cmd, true, progress, file);
+                CurrentSubCmdProcessor = TcpSendThread.SendCommand(cmd, true, progress, file);
                 // sub step 2
                 progress.TotalProgressRate = ((double)(mApkFileNum + mOtherFileNum + 1) / mRestoreFileNum);
                 progress.CurrentItemName = Resources.RestoreContacts;
@@ -1855,7 +1860,7 @@ namespace DesktopAppWPF.CmdProcessor
                 cmd.Memo = Constant.BATCH_CMD_TAG;
                 // Start to restore calendars
                 // sub step 1
-                CurrentSubCmdProcessor = (CommandProcessor)TcpSendThread.SendCommand(cmd, true, progress, file);
+                CurrentSubCmdProcessor = TcpSendThread.SendCommand(cmd, true, progress, file);
                 // sub step 2
                 progress.TotalProgressRate = ((double)(mApkFileNum + mOtherFileNum + mContactNum) / mRestoreFileNum);
                 progress.CurrentItemName = Resources.RestoreCalendar;
@@ -1877,7 +1882,7 @@ namespace DesktopAppWPF.CmdProcessor
                 cmd.Cmd = DeviceCmd.Message;
                 cmd.CmdParam = CommandParams.Import;
                 cmd.Memo = TAGS_MMS;
-                CurrentSubCmdProcessor = (CommandProcessor)TcpSendThread.SendCommand(cmd, true, progress, file);
+                CurrentSubCmdProcessor = TcpSendThread.SendCommand(cmd, true, progress, file);
             }
         }
 
@@ -1897,6 +1902,7 @@ namespace DesktopAppWPF.CmdProcessor
                 int alreadyToWrite = 0;
                 int realToWrite;
                 string json = "";
+                Decoder utf8Decoder = System.Text.Encoding.UTF8.GetDecoder();
                 while (alreadyToWrite < length)
                 {
                     realToWrite = SOCKET_BUFFER_WITH_MARK_SIZE;
@@ -1909,9 +1915,13 @@ namespace DesktopAppWPF.CmdProcessor
                     while (readed < realToWrite)
                     {
                         byRead = fs.Read(bytes, readed, realToWrite - readed);
+                        if (byRead <= 0)
+                            throw new EndOfStreamException("Backup file is shorter than its stated length.");
                         readed += byRead;
                     }
-                    json += System.Text.Encoding.UTF8.GetString(bytes, 0, realToWrite);
+                    char[] chars = new char[utf8Decoder.GetCharCount(bytes, 0, realToWrite)];
+                    utf8Decoder.GetChars(bytes, 0, realToWrite, chars, 0);
+                    json += new string(chars);
                     alreadyToWrite += realToWrite;
                     progress.CurrentItemProgressRate = alreadyToWrite * 1.0 / length;
                     TcpSendThread.RaiseCmdProgressChangedEvent(progress);
@@ -1927,7 +1937,7 @@ namespace DesktopAppWPF.CmdProcessor
                     mCommonContract.Cmd = DeviceCmd.Message;
                     mCommonContract.CmdParam = CommandParams.Import;
                     mCommonContract.Memo = Constant.BATCH_CMD_TAG;
-                    CurrentSubCmdProcessor = (CommandProcessor)TcpSendThread.SendCommand(mCommonContract, true, null, null);
+                    CurrentSubCmdProcessor = TcpSendThread.SendCommand(mCommonContract, true, null, null);
                 }
             }
         }
@@ -2034,7 +2044,7 @@ namespace DesktopAppWPF.CmdProcessor
                 cmd.Cmd = DeviceCmd.APK;
                 cmd.CmdParam = CommandParams.Add;
                 cmd.Memo = Constant.BATCH_CMD_TAG;
-                CurrentSubCmdProcessor = (CommandProcessor)TcpSendThread.SendCommand(cmd, true, progress, file);
+                CurrentSubCmdProcessor = TcpSendThread.SendCommand(cmd, true, progress, file);
             }
         }
 
@@ -2051,7 +2061,7 @@ namespace DesktopAppWPF.CmdProcessor
                 cmd.Cmd = DeviceCmd.APK;
                 cmd.CmdParam = CommandParams.Import;
                 cmd.Memo = TAGS_APK_DATA;
-                CurrentSubCmdProcessor = (CommandProcessor)TcpSendThread.SendCommand(cmd, true, progress, file);
+                CurrentSubCmdProcessor = TcpSendThread.SendCommand(cmd, true, progress, file);
             }
         }
 
@@ -2068,7 +2078,7 @@ namespace DesktopAppWPF.CmdProcessor
                 cmd.Cmd = DeviceCmd.CallLog;
                 cmd.CmdParam = CommandParams.Import;
                 cmd.Memo = Constant.BATCH_CMD_TAG;
-                CurrentSubCmdProcessor = (CommandProcessor)TcpSendThread.SendCommand(cmd, true, progress, file);
+                CurrentSubCmdProcessor = TcpSendThread.SendCommand(cmd, true, progress, file);
             }
         }
 
@@ -2085,7 +2095,7 @@ namespace DesktopAppWPF.CmdProcessor
                 cmd.Cmd = DeviceCmd.APK;
                 cmd.CmdParam = CommandParams.Import;
                 cmd.Memo = TAGS_SETTING;
-                CurrentSubCmdProcessor = (CommandProcessor)TcpSendThread.SendCommand(cmd, true, progress, file);
+                CurrentSubCmdProcessor = TcpSendThread.SendCommand(cmd, true, progress, file);
             }
         }
 

@@ -661,7 +661,8 @@ namespace DesktopAppWPF.Pages
                 // here using the same 70-pixel shrink.
                 if (tbMessage.IsFocused)
                 {
-                    MsgList.Height = MsgList.Height - 70;
+                    if (sengMsgPanle.Visibility != Visibility.Visible)
+                        MsgList.Height = MsgList.Height - 70;
                     tbMessage.Height = 60;
                     tbMessage.FontSize = 15;
                     sengMsgPanle.Visibility = Visibility.Visible;
@@ -783,7 +784,7 @@ namespace DesktopAppWPF.Pages
                             }
 
                             FileStream fs = (FileStream)svaeFileDialog.OpenFile();
-                            fs.Write(writerByte, 0, (int)writerByte.Length);
+                            fs.Write(writerByte, 0, writerByte.Length);
                             fs.Close();
                         }
                         catch (Exception ex)
@@ -989,7 +990,7 @@ namespace DesktopAppWPF.Pages
                         {
                             foreach (SMSEntry entry in mMessages.SmsList)
                             {
-                                if (entry.realaddress == (each as SMSGroup).LastSMS.realaddress)
+                                if (entry.realaddress == each.LastSMS.realaddress)
                                 {
 
 
@@ -1288,7 +1289,8 @@ namespace DesktopAppWPF.Pages
                 // While the reply box is expanded, MsgList gives up 70 pixels (380 becomes 310),
                 // and tbMessage_LostFocus_1 gives them back. Every shrink must be matched by
                 // exactly one grow, or the list height drifts.
-                MsgList.Height = MsgList.Height - 70;
+                if (sengMsgPanle.Visibility != Visibility.Visible)
+                    MsgList.Height = MsgList.Height - 70;
                 tbMessage.Height = 60;
                 tbMessage.FontSize = 15;
                 sengMsgPanle.Visibility = Visibility.Visible;
@@ -1302,7 +1304,8 @@ namespace DesktopAppWPF.Pages
             // also discards any typed text.
             if (SmsdataGrid.SelectedItems.Count == 0 || tbMessage.Text == "")
             {
-                MsgList.Height = MsgList.Height + 70;
+                if (sengMsgPanle.Visibility == Visibility.Visible)
+                    MsgList.Height = MsgList.Height + 70;
                 tbMessage.Height = 25;
                 tbMessage.FontSize = 13;
                 tbMessage.Text = "";
