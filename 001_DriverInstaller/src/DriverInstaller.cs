@@ -27,9 +27,6 @@ namespace DriverInstaller
             [In] uint InstallFlags,
             out bool bRebootRequired);
 
-        [DllImport("Kernel32.dll")]
-        static extern int GetLastError();
-
         /// <summary>
         /// Copies the package into the driver store, then installs it for the device with the given
         /// hardware ID. Returns the last system error code, which becomes the process exit code.

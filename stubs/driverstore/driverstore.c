@@ -1,11 +1,11 @@
 /*
  * Stand-in for Windows' driver store and plugged-in devices, for running DriverInstaller under Mono.
- * It is NOT Windows' setupapi.dll / newdev.dll / Kernel32.dll: it gives DriverInstaller.cs the three
+ * It is NOT Windows' setupapi.dll / newdev.dll: it gives DriverInstaller.cs the two
  * calls it makes, working on a folder named by the environment variable DRIVER_STORE_DIR:
  *   <dir>/oemN.inf      INF files staged by SetupCopyOEMInf
  *   <dir>/devices.txt   hardware IDs of the devices present, one a line (written by whoever runs it)
  *   <dir>/drivers.txt   "hardwareId<TAB>oemN.inf" lines: which INF serves which device
- * Built into libsetupapi.so, linked as libnewdev.so and libKernel32.so: the names Mono probes for the DLLs.
+ * Built into libsetupapi.so, linked as libnewdev.so: the names Mono probes for the DLLs.
  */
 #include <stdio.h>
 #include <stdlib.h>
@@ -148,9 +148,4 @@ int UpdateDriverForPlugAndPlayDevices(void *hwndParent, const char *hardwareId, 
     if (rebootRequired) *rebootRequired = 0;
     last_error = ERROR_SUCCESS;
     return 1;
-}
-
-unsigned int GetLastError(void)
-{
-    return last_error;
 }
