@@ -574,10 +574,7 @@ namespace DesktopAppWPF.Pages
             {
                 if (onecon.mContactAccount != null && contacts.accounts.Where(c => c.ACCOUNT_NAME == onecon.mContactAccount.ACCOUNT_NAME && c.ACCOUNT_TYPE == onecon.mContactAccount.ACCOUNT_TYPE).Count() == 0)
                 {
-                    if (onecon.mContactAccount != null)
-                    {
-                        contacts.accounts.Add(onecon.mContactAccount);
-                    }
+                    contacts.accounts.Add(onecon.mContactAccount);
                 }
             }
         }
