@@ -57,6 +57,11 @@ namespace DesktopAppWPF.Pages {
             // Fills the list at once from whatever the cache holds, which may be nothing until the
             // device replies.
             ProcessContacts();
+            SelectExistContacts();
+        }
+
+        private void SelectExistContacts()
+        {
             if (existContacts.Count>0)
             {
                 foreach (var ex in existContacts)
@@ -114,10 +119,7 @@ namespace DesktopAppWPF.Pages {
                     if (!cached)
                         DesktopAppWPF.Common.CacheManager.Instance.Contacts.Merge(contactsinfo);
                     ProcessContacts();
-                    foreach (var exist in existContacts)
-                        foreach (Contact list in msgcontactListBox.Items)
-                            if (exist.num == list.num)
-                                msgcontactListBox.SelectedItems.Add(list);
+                    SelectExistContacts();
                    
                 }));
             }
