@@ -517,7 +517,10 @@ namespace DesktopAppWPF.CmdProcessor
 							{
 								s = binary.Read(buffer, restSize, restLength - restSize);
 								if (s <= 0)
+								{
+									binary.Close();
 									throw new EndOfStreamException("Package is shorter than its recorded length");
+								}
 								restSize += s;
 							}
 							mStream.Write(buffer, 0, restLength);

@@ -134,7 +134,10 @@ namespace DesktopAppWPF.CmdProcessor
                         {
                             nn = f.Read(buff, pos, n - pos);
                             if (nn <= 0)
+                            {
+                                f.Close();
                                 throw new EndOfStreamException("Call-log backup file ended before the stated length.");
+                            }
                             pos += nn;
                         }
 

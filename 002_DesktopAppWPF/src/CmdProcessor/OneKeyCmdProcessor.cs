@@ -1794,7 +1794,10 @@ namespace DesktopAppWPF.CmdProcessor
                     {
                         byRead = fs.Read(bytes, readed, realToWrite - readed);
                         if (byRead <= 0)
+                        {
+                            fs.Close();
                             throw new EndOfStreamException("Backup file is shorter than its stated length.");
+                        }
                         readed += byRead;
                     }
                     char[] chars = new char[utf8Decoder.GetCharCount(bytes, 0, realToWrite)];
@@ -1916,7 +1919,10 @@ namespace DesktopAppWPF.CmdProcessor
                     {
                         byRead = fs.Read(bytes, readed, realToWrite - readed);
                         if (byRead <= 0)
+                        {
+                            fs.Close();
                             throw new EndOfStreamException("Backup file is shorter than its stated length.");
+                        }
                         readed += byRead;
                     }
                     char[] chars = new char[utf8Decoder.GetCharCount(bytes, 0, realToWrite)];
