@@ -28,7 +28,7 @@ namespace DriverInstaller
             }
             catch (AccessViolationException)
             {
-                Environment.ExitCode = 0; // Patch work around
+                Environment.ExitCode = -1;
             }
             catch (Exception)
             {
