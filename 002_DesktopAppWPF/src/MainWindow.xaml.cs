@@ -247,12 +247,11 @@ namespace DesktopAppWPF
         #region EventHandler
 
         /// <summary>
-        /// The flag is set first so the Closed event does not repeat CloseWnd after this handler
-        /// has run it.
+        /// The flag is set before closing so the Closed event does not repeat CloseWnd after this
+        /// handler has run it.
         /// </summary>
         private void CloseButton_Click(object sender, RoutedEventArgs e)
         {
-            this.bIsWndClose = true;
             Boolean bclose = false;
             
             // Cancel exit if data is transporting.
@@ -273,6 +272,7 @@ namespace DesktopAppWPF
 
             if (bclose)
             {
+                this.bIsWndClose = true;
                 this.CloseWnd();
                 this.Close();
             }
