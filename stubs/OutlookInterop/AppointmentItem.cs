@@ -54,9 +54,14 @@ namespace Microsoft.Office.Interop.Outlook
 
         /// <summary>
         /// There is no mail transport here, so no invitation leaves; the recipients stay on the item.
+        /// An appointment without recipients is no meeting and can't be sent.
         /// </summary>
         public void Send()
         {
+            if (Recipients.Count == 0)
+            {
+                throw new InvalidOperationException("This item is not a meeting and can't be sent.");
+            }
         }
 
         public void Save()
@@ -90,12 +95,17 @@ namespace Microsoft.Office.Interop.Outlook
         }
 
         /// <summary>
-        /// Display name in the form "(UTC+08:00) China Standard Time".
+        /// Display name in the form "(UTC+08:00) China Standard Time", or "(UTC) Coordinated
+        /// Universal Time" for the UTC zone, as Windows names them.
         /// </summary>
         public string Name { get; }
 
         internal static TimeZone Local()
         {
+            if (TimeZoneInfo.Local.StandardName == TimeZoneInfo.Utc.StandardName)
+            {
+                return new TimeZone("(UTC) Coordinated Universal Time");
+            }
             TimeSpan offset = TimeZoneInfo.Local.BaseUtcOffset;
             return new TimeZone("(UTC" + (offset < TimeSpan.Zero ? "-" : "+") + offset.ToString("hh\\:mm") + ") " + TimeZoneInfo.Local.StandardName);
         }
@@ -192,13 +202,6 @@ namespace Microsoft.Office.Interop.Outlook
         public ExchangeUser GetExchangeUser()
         {
             return null;
-        }
-
-        /// <summary>
-        /// A one-off entry is in no address book, so there is nothing to remove.
-        /// </summary>
-        public void Delete()
-        {
         }
     }
 

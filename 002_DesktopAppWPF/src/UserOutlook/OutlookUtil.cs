@@ -297,9 +297,9 @@ namespace UserOutlook
         }
 
         /// <summary>
-        /// A null or empty name gives "UTC". Otherwise the nine characters after the first are
-        /// returned, so a name that begins "(UTC+08:00)" gives "UTC+08:00". A name shorter than ten
-        /// characters makes Substring throw, which ends ExportCalendar's loop.
+        /// A null or empty name gives "UTC". Otherwise the text inside the leading parentheses is
+        /// returned, so a name that begins "(UTC+08:00)" gives "UTC+08:00" and "(UTC)" gives
+        /// "UTC". A name without them also gives "UTC".
         /// </summary>
         private string convertOutlookTimeZoneToAndroid(string tz)
         {
@@ -307,7 +307,8 @@ namespace UserOutlook
             {
                 return "UTC";
             }
-            return  tz.Substring(1, 9);
+            int end = tz.IndexOf(')');
+            return end > 1 ? tz.Substring(1, end - 1) : "UTC";
         }
 
         /// <summary>
@@ -456,11 +457,11 @@ namespace UserOutlook
                                 // attendee type is not used here.
                                 reEvent.Type = (int)OlMeetingRecipientType.olRequired;
                             }
+                            ap.Send();
                         }
-                        // Send runs before Save. An exception from either ends the whole loop
-                        // through the outer catch. Appointments saved before that point stay in
-                        // Outlook, and the call returns EXCEPTION.
-                        ap.Send();
+                        // Send, for an item with attendees, runs before Save. An exception from
+                        // either ends the whole loop through the outer catch. Appointments saved
+                        // before that point stay in Outlook, and the call returns EXCEPTION.
                         ap.Save();
                         // currentI counts only items actually created, so when duplicates are
                         // skipped the last rate stays below 1. For example, 10 items with 3
@@ -591,9 +592,9 @@ namespace UserOutlook
                         }
                         reEvent.Type = (int)OlMeetingRecipientType.olRequired;
                     }
+                    ap.Send();
                 }
 
-                ap.Send();
                 ap.Save();
             }
             catch (Exception ex)
@@ -726,9 +727,9 @@ namespace UserOutlook
                         }
                         reEvent.Type = (int)OlMeetingRecipientType.olRequired;
                     }
+                    ap.Send();
                 }
 
-                ap.Send();
                 ap.Save();
             }
             catch (Exception ex)
@@ -1846,7 +1847,6 @@ namespace UserOutlook
                                 {
                                     uoc.EmailAddr.Add(exchUser2.PrimarySmtpAddress);
                                 }
-                                sender2.Delete();
                             }
                             if (!string.IsNullOrEmpty(contact.Email3Address))
                             {
@@ -1860,7 +1860,6 @@ namespace UserOutlook
                                 {
                                     uoc.EmailAddr.Add(exchUser3.PrimarySmtpAddress);
                                 }
-                                sender3.Delete();
                             }
                         }
                         catch (Exception ex)
@@ -3160,9 +3159,9 @@ namespace UserOutlook
         }
 
         /// <summary>
-        /// Writes each contact as "&lt;FullName&gt;.vcf" in path. Contacts with the same full name
-        /// overwrite one another, leaving one file per name. Any failure stops the rest and is
-        /// logged, but SUCCESS is still returned.
+        /// Writes each contact as "&lt;FullName&gt;.vcf" in path, with characters that a file name
+        /// can't hold replaced by '_'. Contacts with the same full name overwrite one another,
+        /// leaving one file per name. Any failure stops the rest, is logged and returns EXCEPTION.
         /// </summary>
         private OutlookStatus ExportContacts(string path)
         {
@@ -3186,7 +3185,7 @@ namespace UserOutlook
                     item = i as ContactItem;
                     if (item != null)
                     {
-                        name = path + "\\" + item.FullName + ".vcf";
+                        name = path + "\\" + string.Join("_", item.FullName.Split(Path.GetInvalidFileNameChars())) + ".vcf";
                         item.SaveAs(name, OlSaveAsType.olVCard);
                     }
                 }
@@ -3196,7 +3195,7 @@ namespace UserOutlook
             {
                 MyDebug.WriteLine("ExportContacts err:" + ex.Message);
             }
-            return OutlookStatus.SUCCESS;
+            return OutlookStatus.EXCEPTION;
         }
 
     }

@@ -156,6 +156,8 @@ namespace DesktopAppWPF.Tests
                 Assert.Equal("3", ci.calendar_id);
                 Assert.Equal("Phone", ci.ownerAccount);
                 Assert.Equal(ap.EntryID, ci.EntryID);
+                // "UTC" alone in the UTC zone, else with its offset.
+                Assert.Matches(@"^UTC([+-]\d\d:\d\d)?$", ci.eventTimezone);
                 Assert.Equal(0, ci.allDay);
                 Assert.Equal(Utils.convertLocalTimeToUtcTimeStr(ap.Start), ci.dtstartUtcStr);
                 Assert.Equal("FREQ=WEEKLY;WKST=SU;BYDAY=MO,WE", ci.rrule);
